@@ -41,28 +41,6 @@ public class Request : Reference
     bool checkRequires { get { return m_Requires != null; } }
 
     /// <summary>
-    /// Each tracked object that has become null triggers one Release and leaves the list. An empty
-    /// list is set to null so checkRequires stops the scan.
-    /// </summary>
-    void UpdateRequires()
-    {
-        for (int i = 0; i < m_Requires.Count; i++)
-        {
-            if (m_Requires[i] == null)
-            {
-                Release();
-                m_Requires.RemoveAt(i);
-                i--;
-            }
-        }
-
-        if (m_Requires.Count == 0)
-        {
-            m_Requires = null;
-        }
-    }
-
-    /// <summary>
     /// A subclass that does not override Load ends at once with an error instead of staying in
     /// Init.
     /// </summary>

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public static class LuaConst
+{
+    /// <summary>
+    /// Lua assets folder under Assets/Media/; LuaManager.InitLoader appends "/64bit" or "/32bit".
+    /// </summary>
+    public static string assetsDir = "Lua";
+
+    /// <summary>
+    /// Lua files read from disk when they are not in the asset bundle.
+    /// </summary>
+    public static string coreDir = Application.dataPath + "/Lua";
+
+    public static bool openLuaSocket = false;
+}
