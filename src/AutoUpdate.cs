@@ -31,6 +31,11 @@ public class AutoUpdate : MonoBehaviour
 
     public static AutoUpdate Instance { get; private set; }
 
+    /// <summary>
+    /// Root of the update server, holding version.txt and the 66m_{version}.apk files.
+    /// </summary>
+    public string serverUrl = "http://203.0.113.10/66m_autoupdate/android";
+
     public void Init(Action updateDone)
     {
         enabled = true;
@@ -48,13 +53,13 @@ public class AutoUpdate : MonoBehaviour
         m_Progress = m_LoadingGo.transform.Find("Slider").GetComponent<Slider>();
         m_DownloadSpeed = 0f;
         m_LoadingGo.SetActive(true);
-        m_ApkUrl = "http://203.0.113.10/66m_autoupdate/android/66m_{0}.apk";
+        m_ApkUrl = serverUrl + "/66m_{0}.apk";
     }
 
     void Start()
     {
         m_State = UpdateState.CheckVersion;
-        string versionUrl = "http://203.0.113.10/66m_autoupdate/android/version.txt";
+        string versionUrl = serverUrl + "/version.txt";
         string versionSavePath = string.Format("{0}/version.txt", Application.persistentDataPath);
         string localInfo = BetterStreamingAssets.ReadAllText("version.txt");
         localInfo = localInfo.Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");

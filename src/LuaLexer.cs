@@ -323,7 +323,7 @@ internal class LuaLexer
 
     private LuaToken ReadName()
     {
-        char ch = '0';
+        char ch = m_Content[m_Offset - 1];
          
         m_LastString.Length = 0;
         int size = 0;
@@ -347,13 +347,13 @@ internal class LuaLexer
     private LuaToken ReadString()
     {
         char ch = '0';
-        char quote = '0';
+        char quote = m_Content[m_Offset - 1];
         m_LastString.Length = 0;
-        while (true)
+        while (Get(out ch))
         {
             if (ch == quote)
             {
-                break;
+                return LuaToken.TK_STRING;
             }
 
             switch (ch)
@@ -364,6 +364,7 @@ internal class LuaLexer
                     break;
 
                 case '\\':
+                    Get(out ch);
                     switch (ch)
                     {
                         case 'a':
@@ -397,15 +398,21 @@ internal class LuaLexer
 
                     if (Char.IsDigit(ch))
                     {
-                        char tens = '0';
-                        char hundreds = '0';
-                        ch = (char)((ch - '0') + (tens - '0') * 10 + (hundreds - '0') * 100);
+                        int value = ch - '0';
+                        char next;
+                        for (int i = 0; i < 2 && Peek(out next) && Char.IsDigit(next); ++i)
+                        {
+                            Discard(1);
+                            value = value * 10 + (next - '0');
+                        }
+                        ch = (char)value;
                     }
                     break;
             }
 
             m_LastString.Append(ch);
         }
+        Debug.LogErrorFormat("Unfinished string in line {0}", m_LineNo);
         return LuaToken.TK_STRING;
     }
 
@@ -454,7 +461,7 @@ internal class LuaLexer
 
     private LuaToken ReadNumber()
     {
-        char ch = '0';
+        char ch = m_Content[m_Offset - 1];
         bool isInterger = true;
         m_LastString.Length = 0;
         int size = 0;

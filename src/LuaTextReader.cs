@@ -88,8 +88,9 @@ public class LuaTextReader
     {
         var token = GetLastToken();
         Discard();
-        // Convert.ChangeType needs a non-null target type, so an untyped Read() that meets a
-        // boolean or number reaches it with type null.
+        // An untyped Read() gives the boolean or number itself.
+        if (type == null)
+            return token == LuaToken.TK_TRUE;
         return Convert.ChangeType(token == LuaToken.TK_TRUE, type);
     }
 
@@ -99,6 +100,8 @@ public class LuaTextReader
         Discard();
         // Numbers always come from the lexer as double and are narrowed here, so 3.0 read as int
         // gives 3 and a value outside the target's range throws.
+        if (type == null)
+            return number;
         return Convert.ChangeType(number, type);
     }
 
@@ -351,19 +354,45 @@ public class LuaTextReader
         reader.TestDiscard(LuaToken.TK_DOT);
         var valueName = reader.GetLastString();
         reader.TestDiscard(LuaToken.TK_NAME);
-        return Enum.Parse(null, valueName);
+        Type enumType;
+        if (!s_EnumTypes.TryGetValue(typeName, out enumType))
+        {
+            enumType = FindType(typeName, true);
+            s_EnumTypes[typeName] = enumType;
+        }
+        return Enum.Parse(enumType, valueName);
     }
 
+    /// <summary>
+    /// Expects create_object("TypeName") followed by the value, which is read as that type.
+    /// </summary>
     private static object OnDeserializeCreateObject(LuaTextReader reader)
     {
         reader.Discard();
         reader.TestDiscard(LuaToken.TK_BRACKET_LEFT);
-        reader.GetLastString();
+        var typeName = reader.GetLastString();
         reader.TestDiscard(LuaToken.TK_STRING);
         reader.TestDiscardOptional(LuaToken.TK_COMMA);
         reader.TestDiscard(LuaToken.TK_BRACKET_RIGHT);
-        OnDeserializeCallback factory = null;
-        return factory(reader);
+        return reader.ReadObject(FindType(typeName, false));
+    }
+
+    /// <summary>
+    /// Looks the type up by name, or by full name, in the loaded assemblies.
+    /// </summary>
+    private static Type FindType(string name, bool isEnum)
+    {
+        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            if (assembly.IsDynamic)
+                continue;
+            foreach (var type in assembly.GetTypes())
+            {
+                if (type.IsEnum == isEnum && (type.Name == name || type.FullName == name))
+                    return type;
+            }
+        }
+        return null;
     }
 
     private static object OnDeserializeColor(LuaTextReader reader)

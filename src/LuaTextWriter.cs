@@ -290,12 +290,37 @@ internal class LuaTextWriter
     }
 
     /// <summary>
-    /// The string is wrapped in quotes with no escaping, so embedded quotes or backslashes reach
-    /// the output unchanged.
+    /// Quotes, backslashes and control characters are escaped the way LuaLexer reads them back.
     /// </summary>
     private void WriteString(string value)
     {
-        m_Buffer.AppendFormat("\"{0}\"", value);
+        m_Buffer.Append('"');
+        foreach (var ch in value)
+        {
+            switch (ch)
+            {
+                case '"':
+                case '\\':
+                    m_Buffer.Append('\\').Append(ch);
+                    break;
+                case '\n':
+                    m_Buffer.Append("\\n");
+                    break;
+                case '\r':
+                    m_Buffer.Append("\\r");
+                    break;
+                case '\t':
+                    m_Buffer.Append("\\t");
+                    break;
+                default:
+                    if (ch < ' ')
+                        m_Buffer.AppendFormat("\\{0:D3}", (int)ch);
+                    else
+                        m_Buffer.Append(ch);
+                    break;
+            }
+        }
+        m_Buffer.Append('"');
     }
 
     private void WriteObjectOpen()
@@ -387,11 +412,10 @@ internal class LuaTextWriter
 
     private static void OnSerializeBounds(StringBuilder dest, object value)
     {
-        // Bounds is written as min and max corners, while the reader passes the six numbers to new
-        // Bounds(center, size), so a value does not round-trip unchanged.
+        // Written as center and size, the arguments of new Bounds(center, size) in the reader.
         var bound = (UnityEngine.Bounds)value;
         dest.AppendFormat("Bounds({0}, {1}, {2}, {3}, {4}, {5})",
-                bound.min.x, bound.min.y, bound.min.z, bound.max.x, bound.max.y, bound.max.z);
+                bound.center.x, bound.center.y, bound.center.z, bound.size.x, bound.size.y, bound.size.z);
     }
 
     private static void OnSerializePlane(StringBuilder dest, object value)

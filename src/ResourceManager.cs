@@ -212,7 +212,7 @@ public class ResourceManager
     /// taken by LoadAssetAsync, whether the load succeeded or not. For a path missing from the
     /// manifest the callback is never invoked.
     /// </summary>
-    public static void LoadObjectAsync(string path, OnResourceLoaded callback)
+    public static void LoadObjectAsync(string path, OnResourceLoaded callback, System.Type type = null)
     {
         OnResourceLoaded assetLoaded = (obj) =>
         {
@@ -242,7 +242,7 @@ public class ResourceManager
             if (callback != null) callback(obj);
         };
 
-        LoadAssetAsync(path, assetLoaded, null);
+        LoadAssetAsync(path, assetLoaded, type);
     }
 
     public static AssetRequest LoadAsset(string path, System.Type type = null)
@@ -471,6 +471,7 @@ public class ResourceManager
 
     public static void LoadSprite(string path, OnResourceLoaded callback)
     {
+        LoadObjectAsync(path, callback, typeof(Sprite));
     }
 
     /// <summary>

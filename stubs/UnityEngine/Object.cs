@@ -263,8 +263,12 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             foreach (var child in transform.m_Children.ToArray()) child.gameObject.DestroyNow();
-            foreach (var component in m_Components.ToArray()) component.DestroyNow();
+            foreach (var component in m_Components.ToArray())
+            {
+                if (!(component is Transform)) component.DestroyNow();
+            }
             transform.SetParent(null, false);
+            transform.m_Destroyed = true;
             s_Scene.Remove(this);
             base.DestroyNow();
         }
