@@ -8,15 +8,12 @@ namespace UnityEngine
     public sealed class AssetBundle : Object
     {
         readonly string m_Folder;
-        bool m_Unloaded;
 
         AssetBundle(string folder)
         {
             m_Folder = folder;
             name = Path.GetFileName(folder);
         }
-
-        public bool unloaded { get { return m_Unloaded; } }
 
         /// <summary>
         /// Null when there is no such bundle folder.
@@ -43,7 +40,7 @@ namespace UnityEngine
         public Object LoadAsset(string name, Type type)
         {
             var file = Path.Combine(m_Folder, name);
-            if (m_Unloaded || !File.Exists(file)) return null;
+            if (m_Destroyed || !File.Exists(file)) return null;
             var assetName = Path.GetFileNameWithoutExtension(file);
             if (name.EndsWith(".prefab")) return new GameObject(assetName, false);
             Object asset;
@@ -58,9 +55,12 @@ namespace UnityEngine
             return new AssetBundleRequest(LoadAsset(name, type));
         }
 
+        /// <summary>
+        /// The bundle is gone afterwards, so it compares equal to null.
+        /// </summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
-            m_Unloaded = true;
+            DestroyNow();
         }
     }
 
