@@ -132,6 +132,9 @@ public class LuaTextReader
     /// </summary>
     private object ReadTable(Type type)
     {
+        // A table held as object (an element of object[] or a value of an untyped map) is untyped.
+        if (type == typeof(object))
+            type = null;
         Discard();
         if (TestDiscardOptional(LuaToken.TK_BRACE_CLOSE)) // {}
         {
