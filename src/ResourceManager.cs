@@ -262,6 +262,7 @@ public class ResourceManager
 
     public static void UnloadAsset(string path)
     {
+        path = ResolvePath(path);
         AssetRequest req;
         if (m_AssetMap.TryGetValue(path, out req))
         {
