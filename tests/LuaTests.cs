@@ -1,3 +1,4 @@
+using System.IO;
 using LuaInterface;
 using UnityEngine;
 using Xunit;
@@ -5,23 +6,113 @@ using Xunit;
 public class LuaTests
 {
     [Fact]
-    public void Smoke()
+    public void BootRunsTheBootFileFromTheLuaBundle()
+    {
+        using (var game = new GameRun().Boot())
+        {
+            Assert.True(game.Host.Logged("boot_init"));
+            Assert.True(game.Host.Logged("Android Arch = x86_64") || game.Host.Logged("Android Arch = aarch64"));
+            Assert.Equal("Lua/64bit", LuaConst.assetsDir);
+        }
+    }
+
+    [Fact]
+    public void EventSystemSendReachesTheLuaOnEvent()
+    {
+        using (var game = new GameRun().Boot())
+        {
+            Engine.EventSystem.Send("X", 1, "a", null, true);
+            Assert.True(game.Host.Logged("_OnEvent\tX\t1\ta\tnil\ttrue"));
+        }
+    }
+
+    [Fact]
+    public void DoStringRunsAChunkAndReportsLuaErrors()
+    {
+        using (var game = new GameRun().Boot())
+        {
+            LuaManager.DoString("print('sum', 1 + 2)", "test");
+            Assert.True(game.Host.Logged("sum\t3"));
+            var e = Assert.Throws<LuaException>(() => LuaManager.DoString("local t = nil; print(t.x)", "test"));
+            Assert.Contains("attempt to index local 't' (a nil value)", e.Message);
+            e = Assert.Throws<LuaException>(() => LuaManager.DoString("print(", "test"));
+            Assert.Contains("unexpected symbol", e.Message);
+        }
+    }
+
+    [Fact]
+    public void TheOpenedLibrariesCanBeRequired()
+    {
+        using (var game = new GameRun().Boot())
+        {
+            LuaManager.DoString(@"
+                local cjson = require 'cjson'
+                print('json', cjson.encode({ a = { 1, 2 } }), require('cjson.safe').decode('[') == nil)
+                print('lpeg', lpeg.match(lpeg.P('ab'), 'abc'))
+                print('empty', type(require 'pb'), type(require 'struct'), type(require 'cmsgpack'), type(require 'cmsgpack.safe'))", "test");
+            Assert.True(game.Host.Logged("json\t{\"a\":[1,2]}\ttrue"));
+            Assert.True(game.Host.Logged("lpeg\t3"));
+            Assert.True(game.Host.Logged("empty\ttable\ttable\ttable\ttable"));
+        }
+    }
+
+    [Fact]
+    public void HotfixCodeRunsInsteadOfTheFile()
     {
         using (var host = new TestHost())
         {
-            var go = new GameObject("Startup", typeof(Startup));
-            Startup.Instance.useLuaAssetbundle = true;
-            ResourceManager.Init();
-            LuaManager.Init(Startup.Instance, "Bootstrap.lua");
-            Assert.True(host.Logged("boot_init"));
-            Engine.EventSystem.Send("X", 1, "a");
-            Assert.True(host.Logged("_OnEvent\tX\t1\ta"));
-            LuaManager.DoString("local cjson = require 'cjson' print(cjson.encode({1,2}))", "t");
-            Assert.True(host.Logged("[1,2]"));
-            var e = Assert.Throws<LuaException>(() => LuaManager.DoString("error('boom')", "t"));
-            Assert.Contains("boom", e.Message);
+            var state = new LuaState();
+            try
+            {
+                new LuaResLoader();
+                state.AddSearchPath(host.Dir);
+                File.WriteAllText(Path.Combine(host.Dir, "Main.lua"), "print('from disk')");
+                new GameObject("Startup", typeof(Startup));
+                state.DoFile("Main.lua");
+                Assert.True(host.Logged("from disk"));
+                LuaUtil.SetHotfix("Main.lua", "print('hotfixed')");
+                state.DoFile("Main.lua");
+                Assert.True(host.Logged("hotfixed"));
+                Assert.Throws<LuaException>(() => state.DoFile("Missing.lua"));
+                state.Start();
+                state.DoString("require 'Main'");
+                Assert.Equal(2, host.Logs.FindAll(line => line == "hotfixed").Count);
+            }
+            finally
+            {
+                state.Dispose();
+            }
+        }
+    }
+
+    [Fact]
+    public void LooperAndCoroutinesRunWithTheFrames()
+    {
+        using (var game = new GameRun().Boot())
+        {
+            LuaManager.DoString(@"
+                function Update(dt) frames = (frames or 0) + 1 end
+                coroutine.wrap(function() print('before') WaitForSeconds(1) print('after', frames > 1) end)()", "test");
+            Assert.True(game.Host.Logged("before"));
+            game.Host.Tick(5, 0.1f);
+            Assert.False(game.Host.Logged("after"));
+            game.Host.Tick(6, 0.1f);
+            Assert.True(game.Host.Logged("after\ttrue"), string.Join("\n", game.Host.Logs));
+            Assert.Throws<LuaException>(() => LuaManager.DoString("WaitForSeconds(1)", "test"));
+        }
+    }
+
+    [Fact]
+    public void ShutdownCallsOnApplicationQuitAndClosesTheState()
+    {
+        using (var game = new GameRun().Boot())
+        {
+            var state = game.Lua;
             LuaManager.Shutdown();
-            Assert.True(host.Logged("OnApplicationQuit"));
+            Assert.True(game.Host.Logged("OnApplicationQuit"));
+            Assert.Equal(System.IntPtr.Zero, state.L);
+            game.Host.Tick();
+            Assert.Null(Startup.Instance.GetComponent<LuaLooper>());
         }
     }
 }

@@ -66,3 +66,55 @@ public sealed class TestHost : IDisposable
         try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
 }
+
+/// <summary>
+/// Starts the game the way the example does, against an update server of its own on 127.0.0.1
+/// serving version.txt (the shipped version unless given) and the given files.
+/// </summary>
+public sealed class GameRun : IDisposable
+{
+    public readonly TestHost Host = new TestHost();
+    public readonly string ServerDir;
+    readonly UpdateServer m_Server;
+
+    public GameRun(string version = null, bool serve = true, params (string name, byte[] bytes)[] files)
+    {
+        ServerDir = Path.Combine(Host.Dir, "server");
+        Directory.CreateDirectory(ServerDir);
+        File.WriteAllText(Path.Combine(ServerDir, "version.txt"), version ?? File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "version.txt")));
+        foreach (var file in files) File.WriteAllBytes(Path.Combine(ServerDir, file.name), file.bytes);
+        int port = FreePort();
+        m_Server = new UpdateServer(ServerDir, port);
+        if (serve) m_Server.Start();
+        Scenes.Register("http://127.0.0.1:" + port);
+    }
+
+    public static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public static bool Booted { get { return Startup.Instance != null && Startup.Instance.m_AllInit; } }
+
+    /// <summary>
+    /// Loads the main scene and runs frames until the game has booted.
+    /// </summary>
+    public GameRun Boot()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+        Host.RunUntil(() => Booted);
+        return this;
+    }
+
+    public LuaInterface.LuaState Lua { get { return Startup.Instance.GetComponent<LuaInterface.LuaLooper>().luaState; } }
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        m_Server.Stop();
+    }
+}

@@ -32,9 +32,9 @@ end
             {
                 var seconds = (float)LuaDLL.luaL_checknumber(L, 1);
                 LuaDLL.lua_pushvalue(L, 2);
-                int co = state.Ref();
+                int co = LuaState.Ref(L);
                 LuaDLL.lua_pushvalue(L, 3);
-                int resume = state.Ref();
+                int resume = LuaState.Ref(L);
                 behaviour.StartCoroutine(ResumeAfter(state, seconds, co, resume));
                 return 0;
             };

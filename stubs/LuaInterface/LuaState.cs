@@ -417,7 +417,12 @@ end)
             return new LuaException(message);
         }
 
-        internal int Ref() { return LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX); }
+        int Ref() { return Ref(L); }
+
+        /// <summary>
+        /// Pops the value on top of L (the state or one of its coroutines) into the registry.
+        /// </summary>
+        internal static int Ref(IntPtr L) { return LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX); }
 
         internal void Unref(int reference)
         {

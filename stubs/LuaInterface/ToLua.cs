@@ -90,7 +90,7 @@ namespace LuaInterface
                 case LuaTypes.LUA_TFUNCTION:
                     var state = LuaState.Get(L);
                     LuaDLL.lua_pushvalue(L, pos);
-                    return new LuaFunction(state, state.Ref());
+                    return new LuaFunction(state, LuaState.Ref(L));
                 default:
                     return null;
             }
