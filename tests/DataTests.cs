@@ -118,7 +118,7 @@ public class DataTests
             Assert.Equal(new[] { "it's", "AB1\a'", "long ]] \"text\"", "x" }, values);
             Assert.Empty(host.Errors);
             LuaFile.RestoreFrom<string>("\"open");
-            Assert.True(host.Logged("Unfinished string"));
+            host.AssertLogged("Unfinished string");
         }
     }
 

@@ -208,7 +208,7 @@ public class EngineTests
             var text = new GameObject("showMsgText", typeof(RectTransform)).AddComponent<Text>();
             DebugUtil.ShowMsg("hello");
             Assert.Equal("hello", text.text);
-            Assert.True(host.Logged("show2Text exception hello"));
+            host.AssertLogged("show2Text exception hello");
         }
     }
 

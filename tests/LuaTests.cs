@@ -10,7 +10,7 @@ public class LuaTests
     {
         using (var game = new GameRun().Boot())
         {
-            Assert.True(game.Host.Logged("boot_init"));
+            game.Host.AssertLogged("boot_init");
             Assert.True(game.Host.Logged("Android Arch = x86_64") || game.Host.Logged("Android Arch = aarch64"));
             Assert.Equal("Lua/64bit", LuaConst.assetsDir);
         }
@@ -22,7 +22,7 @@ public class LuaTests
         using (var game = new GameRun().Boot())
         {
             Engine.EventSystem.Send("X", 1, "a", null, true);
-            Assert.True(game.Host.Logged("_OnEvent\tX\t1\ta\tnil\ttrue"));
+            game.Host.AssertLogged("_OnEvent\tX\t1\ta\tnil\ttrue");
         }
     }
 
@@ -32,7 +32,7 @@ public class LuaTests
         using (var game = new GameRun().Boot())
         {
             LuaManager.DoString("print('sum', 1 + 2)", "test");
-            Assert.True(game.Host.Logged("sum\t3"));
+            game.Host.AssertLogged("sum\t3");
             var e = Assert.Throws<LuaException>(() => LuaManager.DoString("local t = nil; print(t.x)", "test"));
             Assert.Contains("attempt to index local 't' (a nil value)", e.Message);
             e = Assert.Throws<LuaException>(() => LuaManager.DoString("print(", "test"));
@@ -50,9 +50,9 @@ public class LuaTests
                 print('json', cjson.encode({ a = { 1, 2 } }), require('cjson.safe').decode('[') == nil)
                 print('lpeg', lpeg.match(lpeg.P('ab'), 'abc'))
                 print('empty', type(require 'pb'), type(require 'struct'), type(require 'cmsgpack'), type(require 'cmsgpack.safe'))", "test");
-            Assert.True(game.Host.Logged("json\t{\"a\":[1,2]}\ttrue"));
-            Assert.True(game.Host.Logged("lpeg\t3"));
-            Assert.True(game.Host.Logged("empty\ttable\ttable\ttable\ttable"));
+            game.Host.AssertLogged("json\t{\"a\":[1,2]}\ttrue");
+            game.Host.AssertLogged("lpeg\t3");
+            game.Host.AssertLogged("empty\ttable\ttable\ttable\ttable");
         }
     }
 
@@ -69,10 +69,10 @@ public class LuaTests
                 File.WriteAllText(Path.Combine(host.Dir, "Main.lua"), "print('from disk')");
                 new GameObject("Startup", typeof(Startup));
                 state.DoFile("Main.lua");
-                Assert.True(host.Logged("from disk"));
+                host.AssertLogged("from disk");
                 LuaUtil.SetHotfix("Main.lua", "print('hotfixed')");
                 state.DoFile("Main.lua");
-                Assert.True(host.Logged("hotfixed"));
+                host.AssertLogged("hotfixed");
                 Assert.Throws<LuaException>(() => state.DoFile("Missing.lua"));
                 state.Start();
                 state.DoString("require 'Main'");
@@ -93,11 +93,11 @@ public class LuaTests
             LuaManager.DoString(@"
                 function Update(dt) frames = (frames or 0) + 1 end
                 coroutine.wrap(function() print('before') WaitForSeconds(1) print('after', frames > 1) end)()", "test");
-            Assert.True(game.Host.Logged("before"));
+            game.Host.AssertLogged("before");
             game.Host.Tick(5, 0.1f);
             Assert.False(game.Host.Logged("after"));
             game.Host.Tick(6, 0.1f);
-            Assert.True(game.Host.Logged("after\ttrue"), string.Join("\n", game.Host.Logs));
+            game.Host.AssertLogged("after\ttrue");
             Assert.Throws<LuaException>(() => LuaManager.DoString("WaitForSeconds(1)", "test"));
         }
     }
@@ -109,7 +109,7 @@ public class LuaTests
         {
             var state = game.Lua;
             LuaManager.Shutdown();
-            Assert.True(game.Host.Logged("OnApplicationQuit"));
+            game.Host.AssertLogged("OnApplicationQuit");
             Assert.Equal(System.IntPtr.Zero, state.L);
             game.Host.Tick();
             Assert.Null(Startup.Instance.GetComponent<LuaLooper>());

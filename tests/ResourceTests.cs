@@ -79,7 +79,7 @@ public class ResourceTests
         {
             Init(host);
             Assert.Null(ResourceManager.LoadAsset("UI/none.txt"));
-            Assert.True(host.Logged("Asset:Assets/Media/UI/none.txt is not in asset_manifest.json"));
+            host.AssertLogged("Asset:Assets/Media/UI/none.txt is not in asset_manifest.json");
             Assert.Contains("load failed", ResourceManager.LoadAsset("Base/gone.txt").Error);
 
             bool called = false;
@@ -88,7 +88,7 @@ public class ResourceTests
             Update();
             Assert.True(called);
             Assert.Null(loaded);
-            Assert.True(host.Logged("LoadAssetAsync asset:Assets/Media/UI/gone.txt is not in bundle:ui"));
+            host.AssertLogged("LoadAssetAsync asset:Assets/Media/UI/gone.txt is not in bundle:ui");
 
             Assert.Contains("LoadFromFile failed", ResourceManager.LoadBundle("nothing").Error);
         }

@@ -39,6 +39,11 @@ public sealed class TestHost : IDisposable
         lock (Logs) return Logs.Exists(line => line.Contains(text));
     }
 
+    public void AssertLogged(string text)
+    {
+        Assert.True(Logged(text), "not logged: " + text + "\nlog:\n" + string.Join("\n", Logs));
+    }
+
     public void Tick(int frames = 1, float dt = 0.1f)
     {
         for (int i = 0; i < frames; i++) Player.Tick(dt);
@@ -108,6 +113,36 @@ public sealed class GameRun : IDisposable
         UnityEngine.SceneManagement.SceneManager.LoadScene(1);
         Host.RunUntil(() => Booted);
         return this;
+    }
+
+    /// <summary>
+    /// Ships an extra Lua file in the Lua bundle, under Assets/Media/Lua/64bit/.
+    /// </summary>
+    public GameRun AddLua(string path, string code)
+    {
+        var root = Path.Combine(Host.Dir, "StreamingAssets");
+        if (Application.streamingAssetsPath != root)
+        {
+            PathUtil.CopyFiles(PathUtil.Normalize(Application.streamingAssetsPath), PathUtil.Normalize(root));
+            Application.streamingAssetsPath = root;
+        }
+        var asset = "Assets/Media/Lua/64bit/" + path + ".bytes";
+        PathUtil.CreateDirectoryRecursively(PathUtil.GetParentPath(PathUtil.Normalize(Path.Combine(root, "lua", asset))));
+        File.WriteAllText(Path.Combine(root, "lua", asset), code);
+        var manifestPath = Path.Combine(root, "assets_manifest.json");
+        var manifest = Json.RestoreFrom<Dictionary<string, object>>(File.ReadAllText(manifestPath));
+        ((Dictionary<string, object>)manifest["assets"])[asset] = 0;
+        File.WriteAllText(manifestPath, Json.SaveTo(manifest));
+        return this;
+    }
+
+    /// <summary>
+    /// Makes the body the Lua _OnEvent(id, a, b, c) that Engine.EventSystem calls.
+    /// </summary>
+    public void OnEvent(string body)
+    {
+        LuaManager.DoString("function _OnEvent(id, a, b, c) " + body + " end", "test");
+        Engine.EventSystem.SetLuaFunction(Lua.GetFunction("_OnEvent"));
     }
 
     public LuaInterface.LuaState Lua { get { return Startup.Instance.GetComponent<LuaInterface.LuaLooper>().luaState; } }
