@@ -144,6 +144,13 @@ public class HttpDownLoad
             yield return new WaitForSeconds(0.1f);
         }
 
+        // One more report once the copy has ended, so a finished download reaches 1.
+        if (onPregress != null)
+        {
+            Progress = m_CurrLength / (float) totalLength;
+            onPregress(Progress);
+        }
+
         // Streams are closed only after the worker has set m_IsDone, so the pool thread is no
         // longer writing to the file.
         try

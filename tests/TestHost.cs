@@ -80,6 +80,7 @@ public sealed class GameRun : IDisposable
 {
     public readonly TestHost Host = new TestHost();
     public readonly string ServerDir;
+    public readonly string Url;
     readonly UpdateServer m_Server;
 
     public GameRun(string version = null, bool serve = true, params (string name, byte[] bytes)[] files)
@@ -91,7 +92,8 @@ public sealed class GameRun : IDisposable
         int port = FreePort();
         m_Server = new UpdateServer(ServerDir, port);
         if (serve) m_Server.Start();
-        Scenes.Register("http://127.0.0.1:" + port);
+        Url = "http://127.0.0.1:" + port;
+        Scenes.Register(Url);
     }
 
     public static int FreePort()
