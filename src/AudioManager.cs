@@ -49,7 +49,7 @@ public class AudioManager : MonoBehaviour
         // The last AudioManager to wake becomes Instance.
         Instance = this;
 
-        _criWave = GameObject.Instantiate(ResourceManager.LoadObject("Assets/Media/Prefabs/Criware.prefab") as GameObject);
+        _criWave = GameObject.Instantiate(ResourceManager.LoadObject("Prefabs/Criware.prefab") as GameObject);
         _criWave.AddComponent<CriAtom>();
         _errorHandler = new GameObject("CriWaveErrorHandler");
         _errorHandler.AddComponent<CriWareErrorHandler>();

@@ -34,6 +34,20 @@ public sealed class TestHost : IDisposable
         }
     }
 
+    /// <summary>
+    /// Switches to a copy of the shipped StreamingAssets that the test may add to.
+    /// </summary>
+    public string StreamingAssets()
+    {
+        var root = Path.Combine(Dir, "StreamingAssets");
+        if (Application.streamingAssetsPath != root)
+        {
+            PathUtil.CopyFiles(PathUtil.Normalize(Application.streamingAssetsPath), PathUtil.Normalize(root));
+            Application.streamingAssetsPath = root;
+        }
+        return root;
+    }
+
     public bool Logged(string text)
     {
         lock (Logs) return Logs.Exists(line => line.Contains(text));
@@ -122,12 +136,7 @@ public sealed class GameRun : IDisposable
     /// </summary>
     public GameRun AddLua(string path, string code)
     {
-        var root = Path.Combine(Host.Dir, "StreamingAssets");
-        if (Application.streamingAssetsPath != root)
-        {
-            PathUtil.CopyFiles(PathUtil.Normalize(Application.streamingAssetsPath), PathUtil.Normalize(root));
-            Application.streamingAssetsPath = root;
-        }
+        var root = Host.StreamingAssets();
         var asset = "Assets/Media/Lua/64bit/" + path + ".bytes";
         PathUtil.CreateDirectoryRecursively(PathUtil.GetParentPath(PathUtil.Normalize(Path.Combine(root, "lua", asset))));
         File.WriteAllText(Path.Combine(root, "lua", asset), code);
