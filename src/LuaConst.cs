@@ -12,5 +12,8 @@ public static class LuaConst
     /// </summary>
     public static string coreDir = Application.dataPath + "/Lua";
 
-    public static bool openLuaSocket = false;
+    /// <summary>
+    /// LuaManager makes socket.core and mime.core available to require while this is set.
+    /// </summary>
+    public static bool openLuaSocket = true;
 }

@@ -118,6 +118,10 @@ public class LuaManager
         m_state.OpenLibs(LuaDLL.luaopen_lpeg);
         OpenCJson();
         OpenCmsgpack();
+        if (LuaConst.openLuaSocket)
+        {
+            OpenLuaSocket();
+        }
     }
 
     protected static void OpenCJson()

@@ -49,10 +49,13 @@ public class LuaTests
                 local cjson = require 'cjson'
                 print('json', cjson.encode({ a = { 1, 2 } }), require('cjson.safe').decode('[') == nil)
                 print('lpeg', lpeg.match(lpeg.P('ab'), 'abc'))
-                print('empty', type(require 'pb'), type(require 'struct'), type(require 'cmsgpack'), type(require 'cmsgpack.safe'))", "test");
+                print('empty', type(require 'pb'), type(require 'struct'), type(require 'cmsgpack'), type(require 'cmsgpack.safe'))
+                print('socket', type(require('socket.core').gettime()), type(require('mime.core').b64))", "test");
             game.Host.AssertLogged("json\t{\"a\":[1,2]}\ttrue");
             game.Host.AssertLogged("lpeg\t3");
             game.Host.AssertLogged("empty\ttable\ttable\ttable\ttable");
+            game.Host.AssertLogged("socket\tnumber\tfunction");
+            game.Host.AssertLogged("open lua socket");
         }
     }
 
