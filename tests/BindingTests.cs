@@ -63,6 +63,7 @@ public class BindingTests
             {
                 LuaManager.DoString("Network.Connect('127.0.0.1', " + ((IPEndPoint)peer.LocalEndpoint).Port + ", 'lua')", "test");
                 var client = peer.AcceptTcpClient();
+                client.ReceiveTimeout = 10000;
                 game.Host.RunUntil(() => game.Host.Logged("_OnEvent\tEID_NETWORK_EVENT\tlua\topen"));
                 LuaManager.DoString("Network.Send('lua', 'hi') Network.EnableDebugInfo(true) print('bool', pcall(Network.EnableDebugInfo, 1))", "test");
                 var frame = new byte[12];

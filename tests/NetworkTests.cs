@@ -22,6 +22,7 @@ public class NetworkTests
         public NetworkStream Accept()
         {
             Client = m_Listener.AcceptTcpClient();
+            Client.ReceiveTimeout = 10000;
             return Client.GetStream();
         }
 
