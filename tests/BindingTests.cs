@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using Cinemachine;
 using LuaInterface;
 using TMPro;
@@ -57,29 +55,20 @@ public class BindingTests
     {
         using (var game = new GameRun().Boot())
         {
-            var peer = new TcpListener(IPAddress.Loopback, 0);
-            peer.Start();
-            try
+            using (var peer = new Peer())
             {
-                LuaManager.DoString("Network.Connect('127.0.0.1', " + ((IPEndPoint)peer.LocalEndpoint).Port + ", 'lua')", "test");
-                var client = peer.AcceptTcpClient();
-                client.ReceiveTimeout = 10000;
+                LuaManager.DoString("Network.Connect('127.0.0.1', " + peer.Port + ", 'lua')", "test");
+                peer.Accept();
                 game.Host.RunUntil(() => game.Host.Logged("_OnEvent\tEID_NETWORK_EVENT\tlua\topen"));
                 LuaManager.DoString("Network.Send('lua', 'hi') Network.EnableDebugInfo(true) print('bool', pcall(Network.EnableDebugInfo, 1))", "test");
-                var frame = new byte[12];
-                client.GetStream().ReadExactly(frame, 0, 12);
-                Assert.Equal(new byte[] { (byte)'Z', (byte)'M', 0, 0, 0, 0, 0, 0, 0, 2, (byte)'h', (byte)'i' }, frame);
+                Assert.Equal(new byte[] { (byte)'Z', (byte)'M', 0, 0, 0, 0, 0, 0, 0, 2, (byte)'h', (byte)'i' }, peer.Read(12));
                 game.Host.AssertLogged("_OnEvent\tEID_NETWORK_DEBUG_ENABLE\ttrue");
                 game.Host.AssertLogged("bool\tfalse\tbad argument #1 (boolean expected, got number)");
 
                 LuaManager.DoString("Network.EnqueueEvent('other', nil, 3, 'gone') Network.Disconnect('lua')", "test");
                 game.Host.RunUntil(() => game.Host.Logged("_OnEvent\tEID_NETWORK_EVENT\tother\tclose\tgone"));
-                Assert.Equal(0, client.GetStream().Read(frame, 0, 12));
+                Assert.Equal(0, peer.Client.GetStream().Read(new byte[1], 0, 1));
                 LuaManager.DoString("Network.Shutdown() Network.Init()", "test");
-            }
-            finally
-            {
-                peer.Stop();
             }
         }
     }

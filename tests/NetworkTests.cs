@@ -5,37 +5,37 @@ using System.Text;
 using System.Threading;
 using Xunit;
 
-public class NetworkTests
+/// <summary>
+/// The server side on 127.0.0.1.
+/// </summary>
+sealed class Peer : IDisposable
 {
-    /// <summary>
-    /// The server side on 127.0.0.1.
-    /// </summary>
-    sealed class Peer : IDisposable
+    readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
+    public TcpClient Client;
+
+    public Peer() { m_Listener.Start(); }
+
+    public int Port { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; } }
+
+    public NetworkStream Accept()
     {
-        readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
-        public TcpClient Client;
-
-        public Peer() { m_Listener.Start(); }
-
-        public int Port { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; } }
-
-        public NetworkStream Accept()
-        {
-            Client = m_Listener.AcceptTcpClient();
-            Client.ReceiveTimeout = 10000;
-            return Client.GetStream();
-        }
-
-        public byte[] Read(int count)
-        {
-            var bytes = new byte[count];
-            Client.GetStream().ReadExactly(bytes, 0, count);
-            return bytes;
-        }
-
-        public void Dispose() { m_Listener.Stop(); }
+        Client = m_Listener.AcceptTcpClient();
+        Client.ReceiveTimeout = 10000;
+        return Client.GetStream();
     }
 
+    public byte[] Read(int count)
+    {
+        var bytes = new byte[count];
+        Client.GetStream().ReadExactly(bytes, 0, count);
+        return bytes;
+    }
+
+    public void Dispose() { m_Listener.Stop(); }
+}
+
+public class NetworkTests
+{
     static byte[] Frame(string body, byte magic = (byte)'Z')
     {
         var bytes = Encoding.ASCII.GetBytes(body);

@@ -230,6 +230,14 @@ end)
                 LuaDLL.lua_pushvalue(L, LuaIndexes.LUA_GLOBALSINDEX);
                 return;
             }
+            PushSubTable(name);
+        }
+
+        /// <summary>
+        /// Pushes the table at name in the table on top, creating it when missing.
+        /// </summary>
+        void PushSubTable(string name)
+        {
             LuaDLL.lua_pushstring(L, name);
             LuaDLL.lua_rawget(L, -2);
             if (LuaDLL.lua_type(L, -1) == (int)LuaTypes.LUA_TTABLE) return;
@@ -310,16 +318,7 @@ end)
 
         void RegAccessor(string table, string name, LuaCSFunction func)
         {
-            LuaDLL.lua_pushstring(L, table);
-            LuaDLL.lua_rawget(L, -2);
-            if (LuaDLL.lua_type(L, -1) != (int)LuaTypes.LUA_TTABLE)
-            {
-                LuaDLL.lua_settop(L, -2);
-                LuaDLL.lua_createtable(L, 0, 0);
-                LuaDLL.lua_pushstring(L, table);
-                LuaDLL.lua_pushvalue(L, -2);
-                LuaDLL.lua_rawset(L, -4);
-            }
+            PushSubTable(table);
             RegFunction(name, func);
             LuaDLL.lua_settop(L, -2);
         }
