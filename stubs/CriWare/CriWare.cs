@@ -8,7 +8,7 @@ using UnityEngine;
 public class CriAtom : MonoBehaviour
 {
     static readonly Dictionary<string, CriAtomCueSheet> s_CueSheets = new Dictionary<string, CriAtomCueSheet>();
-    static readonly Dictionary<string, float> s_CategoryVolumes = new Dictionary<string, float>();
+    internal static readonly Dictionary<string, float> s_CategoryVolumes = new Dictionary<string, float>();
 
     /// <summary>
     /// Paths are relative to StreamingAssets unless rooted. A missing ACB leaves acb null with the
@@ -97,7 +97,7 @@ public static class CriAtomExAcbLoader
 
 public static class CriAtomExCategory
 {
-    static readonly Dictionary<string, float> s_Aisac = new Dictionary<string, float>();
+    internal static readonly Dictionary<string, float> s_Aisac = new Dictionary<string, float>();
 
     public static void SetAisacControl(int categoryId, int controlId, float value) { s_Aisac[categoryId + "/" + controlId] = value; }
 
@@ -123,7 +123,7 @@ public class CriAtomSource : MonoBehaviour
     }
 
     static uint s_NextPlayback;
-    readonly Dictionary<string, float> m_Aisac = new Dictionary<string, float>();
+    internal readonly Dictionary<string, float> m_Aisac = new Dictionary<string, float>();
     Status m_Status = Status.Stop;
     bool m_Paused;
 
