@@ -78,17 +78,11 @@ public class BindingTests
     {
         using (var game = new GameRun().Boot())
         {
-            var rig = new GameObject("Rig");
-            var main = new GameObject("Main", typeof(Camera), typeof(CinemachineBrain));
-            main.tag = "MainCamera";
-            main.transform.SetParent(rig.transform);
-            new GameObject("Camera2D", typeof(Camera)).transform.SetParent(rig.transform);
-            var standard = new GameObject("Default").AddComponent<CinemachineVirtualCamera>();
-            standard.transform.SetParent(rig.transform);
-            var boss = new GameObject("Boss").AddComponent<CinemachineVirtualCamera>();
-            boss.transform.SetParent(rig.transform);
-            var noise = boss.AddCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
-            noise.m_NoiseProfile = new NoiseSettings();
+            var cameras = CameraTests.Rig();
+            var standard = cameras[0];
+            var boss = cameras[1];
+            var main = Camera.main.gameObject;
+            var noise = boss.GetCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
             var brain = main.GetComponent<CinemachineBrain>();
 
             game.OnEvent(@"

@@ -19,9 +19,14 @@ namespace Cinemachine
         public float m_FrequencyGain = 1f;
     }
 
-    public class CinemachineVirtualCamera : MonoBehaviour
+    public interface ICinemachineCamera
     {
-        public int Priority = 10;
+        int Priority { get; set; }
+    }
+
+    public class CinemachineVirtualCamera : MonoBehaviour, ICinemachineCamera
+    {
+        public int Priority { get; set; } = 10;
 
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase { return GetComponent<T>(); }
 
@@ -54,7 +59,7 @@ namespace Cinemachine
         /// The enabled virtual camera on an active object with the highest Priority; the first
         /// found wins a tie.
         /// </summary>
-        public CinemachineVirtualCamera ActiveVirtualCamera
+        public ICinemachineCamera ActiveVirtualCamera
         {
             get
             {
