@@ -36,6 +36,8 @@ internal class ScriptConsole
 	private static byte[] m_RecvBuf = null;
 	private static IntPtr m_InputHandle;
 	private static IntPtr m_OutputHandle;
+	// The highest LogType written to the console; -1 writes nothing.
+	private static int m_LogLevel = (int)LogType.Exception;
 
 	private const int VK_RETURN = 13;
 	private const int WM_KEYDOWN = 256;
@@ -122,6 +124,12 @@ internal class ScriptConsole
 	[DllImport("User32.Dll", EntryPoint = "PostMessageA")]
 	static extern bool PostMessage(IntPtr hWnd, uint msg, int wParam, int lParam);
 
+	// GBK comes from the code-pages provider under .NET.
+	static ScriptConsole()
+	{
+		Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+	}
+
 	public static void Init()
 	{
 		// The flag is set before the work, so a repeated call returns early. It is reset on
@@ -133,6 +141,7 @@ internal class ScriptConsole
 		try
 		{
 			m_RecvBuf = new byte[1024];
+			AllocConsole();
 			m_InputHandle = CreateFileA("CONIN$", GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
 			m_OutputHandle = CreateFileA("CONOUT$", GENERIC_READ | GENERIC_WRITE, FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
 
@@ -272,6 +281,8 @@ internal class ScriptConsole
 
 	private static void OnConsoleOutput(string content, string stackTrace, LogType level)
 	{
+		if ((int)level > m_LogLevel)
+			return;
 		content = content + "\r\n";
 		_WriteConsole(content);
 	}
@@ -282,6 +293,12 @@ internal class ScriptConsole
 		COORD coord = new COORD();
 		coord.X = 0;
 		coord.Y = 0;
+		GetConsoleScreenBufferInfo(m_OutputHandle, out info);
+		uint size = (uint)(info.dwSize.X * info.dwSize.Y);
+		uint written;
+		FillConsoleOutputCharacterA(m_OutputHandle, (byte)' ', size, coord, out written);
+		FillConsoleOutputAttribute(m_OutputHandle, info.wAttributes, size, coord, out written);
+		SetConsoleCursorPosition(m_OutputHandle, coord);
 	}
 
 	private static string _ReadConsole()
@@ -310,6 +327,8 @@ internal class ScriptConsole
 	{
 		Encoding gb = Encoding.GetEncoding("GBK");
 		byte[] bytes = gb.GetBytes(content);
+		uint written;
+		WriteConsoleA(m_OutputHandle, bytes, (uint)bytes.Length, out written, IntPtr.Zero);
 	}
 
 	private static void OnConsoleCommand(string content)
@@ -329,7 +348,12 @@ internal class ScriptConsole
 				OnCommandPacket(arguments);
 				break;
 			}
-			case "loglevel":
+			case "--clear":
+			{
+				OnCommandClear();
+				break;
+			}
+			case "--loglevel":
 			{
 				OnCommandLogLevel(arguments);
 				break;
@@ -394,26 +418,32 @@ internal class ScriptConsole
 		{
 			if (arguments[1] == "none")
 			{
+				m_LogLevel = -1;
 				return;
 			}
 			else if (arguments[1] == "error")
 			{
+				m_LogLevel = (int)LogType.Error;
 				return;
 			}
 			else if (arguments[1] == "assert")
 			{
+				m_LogLevel = (int)LogType.Assert;
 				return;
 			}
 			else if (arguments[1] == "warning")
 			{
+				m_LogLevel = (int)LogType.Warning;
 				return;
 			}
 			else if (arguments[1] == "log")
 			{
+				m_LogLevel = (int)LogType.Log;
 				return;
 			}
 			else if (arguments[1] == "exception")
 			{
+				m_LogLevel = (int)LogType.Exception;
 				return;
 			}
 		}

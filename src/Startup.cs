@@ -36,12 +36,17 @@ public class Startup : MonoBehaviour
         Network.Init();
 
         LuaManager.Init(this, bootLua);
+        if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
+        {
+            ScriptConsole.Init();
+        }
         m_AllInit = true;
 
     }
 
     void OnDestroy()
     {
+        ScriptConsole.Shutdown();
         LuaManager.Shutdown();
         Game.LogReporter.Instance.Shutdown();
         Network.Shutdown();
