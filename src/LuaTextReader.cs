@@ -357,13 +357,7 @@ public class LuaTextReader
         reader.TestDiscard(LuaToken.TK_DOT);
         var valueName = reader.GetLastString();
         reader.TestDiscard(LuaToken.TK_NAME);
-        Type enumType;
-        if (!s_EnumTypes.TryGetValue(typeName, out enumType))
-        {
-            enumType = FindType(typeName, true);
-            s_EnumTypes[typeName] = enumType;
-        }
-        return Enum.Parse(enumType, valueName);
+        return Enum.Parse(FindType(typeName, true), valueName);
     }
 
     /// <summary>
@@ -381,21 +375,29 @@ public class LuaTextReader
     }
 
     /// <summary>
-    /// Looks the type up by name, or by full name, in the loaded assemblies.
+    /// Looks the type up by name, or by full name, in the loaded assemblies, once per name.
     /// </summary>
     private static Type FindType(string name, bool isEnum)
     {
+        var cache = isEnum ? s_EnumTypes : s_ObjectTypes;
+        Type found;
+        if (cache.TryGetValue(name, out found))
+            return found;
         foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
         {
-            if (assembly.IsDynamic)
+            if (assembly.IsDynamic || found != null)
                 continue;
             foreach (var type in assembly.GetTypes())
             {
                 if (type.IsEnum == isEnum && (type.Name == name || type.FullName == name))
-                    return type;
+                {
+                    found = type;
+                    break;
+                }
             }
         }
-        return null;
+        cache[name] = found;
+        return found;
     }
 
     private static object OnDeserializeColor(LuaTextReader reader)
@@ -548,4 +550,5 @@ public class LuaTextReader
         };
 
     private static Dictionary<string, Type> s_EnumTypes = new Dictionary<string, Type> { };
+    private static Dictionary<string, Type> s_ObjectTypes = new Dictionary<string, Type>();
 }
