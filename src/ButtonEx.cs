@@ -41,6 +41,9 @@ public class ButtonEx : Button
     public bool pushDownAnim = true;
     public float pushDownScale = 0.85f;
 
+    // The scale the button had when it was pushed down, given back on release.
+    private Vector3? _upScale;
+
     [Serializable]
     public class ButtonPointerDownEvent : UnityEvent<PointerEventData> { }
 
@@ -69,6 +72,13 @@ public class ButtonEx : Button
         if (!IsActive() || !IsInteractable())
             return;
 
+        if (showCriEffect)
+            OnButtonDown();
+        if (pushDownAnim)
+        {
+            _upScale = transform.localScale;
+            transform.localScale = _upScale.Value * pushDownScale;
+        }
 
         // Listeners fire only while the button is active and interactable.
         _onDown.Invoke(eventData);
@@ -99,8 +109,26 @@ public class ButtonEx : Button
         if (!IsActive() || !IsInteractable())
             return;
 
+        if (showCriEffect)
+            OnButtonUp();
+        if (_upScale.HasValue)
+        {
+            transform.localScale = _upScale.Value;
+            _upScale = null;
+        }
 
         _onUp.Invoke(eventData);
+    }
+
+    public override void OnPointerClick(PointerEventData eventData)
+    {
+        base.OnPointerClick(eventData);
+
+        if (!IsActive() || !IsInteractable())
+            return;
+
+        if (showCriEffect)
+            OnButtonClick();
     }
 
 

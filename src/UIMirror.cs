@@ -230,7 +230,9 @@ public class UIMirror : BaseMeshEffect
                     {
                         position.x = rect.center.x;
                     }
-                    else if (position.x >= border.x)
+                    // Otherwise only what lies past the left border, measured from the rect's left
+                    // edge, is halved, so the border keeps its width.
+                    else if (position.x - rect.xMin >= border.x + _EPSILON)
                     {
                         position.x = (position.x + rect.x) * 0.5f;
                     }
@@ -241,7 +243,7 @@ public class UIMirror : BaseMeshEffect
                     {
                         position.y = rect.center.y;
                     }
-                    else if (position.y >= border.y)
+                    else if (position.y - rect.yMin >= border.y + _EPSILON)
                     {
                         position.y = (position.y + rect.y) * 0.5f;
                     }
@@ -252,7 +254,7 @@ public class UIMirror : BaseMeshEffect
                     {
                         position.x = rect.center.x;
                     }
-                    else if (position.x >= border.x)
+                    else if (position.x - rect.xMin >= border.x + _EPSILON)
                     {
                         position.x = (position.x + rect.x) * 0.5f;
                     }
@@ -261,7 +263,7 @@ public class UIMirror : BaseMeshEffect
                     {
                         position.y = rect.center.y;
                     }
-                    else if (position.y >= border.y)
+                    else if (position.y - rect.yMin >= border.y + _EPSILON)
                     {
                         position.y = (position.y + rect.y) * 0.5f;
                     }

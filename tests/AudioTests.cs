@@ -1,6 +1,7 @@
 using System.IO;
 using CriTimeline.Atom;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Playables;
 using Xunit;
 
@@ -161,16 +162,21 @@ public class AudioTests
             button.RemoveCriEffect(2);
             Assert.Equal(new[] { down, later, up, empty }, button.criEffects);
 
-            button.OnButtonDown();
+            button.OnPointerDown(new PointerEventData());
             Assert.NotNull(audio.FindSource("click"));
             Assert.Null(audio.FindSource(""));
             audio.Play("theme", 1f, true);
-            button.OnButtonUp();
+            button.OnPointerUp(new PointerEventData());
             Assert.Equal(CriAtomSource.Status.Stop, audio.FindSource("theme").status);
             Assert.Single(audio.FindSourceAll("boom"));
-            button.OnButtonClick();
+            button.OnPointerClick(new PointerEventData());
             Assert.Single(audio.FindSourceAll("boom"));
             host.Tick(6);
+            Assert.Equal(2, audio.FindSourceAll("boom").Count);
+            button.showCriEffect = false;
+            button.OnPointerDown(new PointerEventData());
+            button.OnPointerUp(new PointerEventData());
+            Assert.Single(audio.FindSourceAll("click"));
             Assert.Equal(2, audio.FindSourceAll("boom").Count);
         }
     }

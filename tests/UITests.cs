@@ -89,6 +89,38 @@ public class UITests
     }
 
     [Fact]
+    public void UIMirrorEndsTheOriginalHalfOfASlicedImageAtTheCentreWithItsBorder()
+    {
+        using (new TestHost())
+        {
+            var sprite = Sprite(60, 40, new Vector4(20, 10, 20, 10));
+            foreach (var type in new[] { UIMirror.Type.Horizontal, UIMirror.Type.Vertical, UIMirror.Type.Quarter })
+            {
+                foreach (var pivot in new[] { new Vector2(0.5f, 0.5f), Vector2.zero })
+                {
+                    var mirror = Mirror(Image.Type.Sliced, type, new Vector2(pivot.x == 0 ? 100 : 60, 40), sprite);
+                    ((RectTransform)mirror.transform).pivot = pivot;
+                    mirror.graphic.SetVerticesDirty();
+                    var rect = mirror.graphic.GetPixelAdjustedRect();
+                    var original = Mesh(mirror).GetRange(0, Mesh(mirror).Count / (type == UIMirror.Type.Quarter ? 4 : 2));
+                    if (type != UIMirror.Type.Vertical)
+                    {
+                        Assert.All(original, v => Assert.InRange(v.position.x, rect.xMin, rect.center.x));
+                        Assert.Contains(original, v => v.position.x == rect.xMin + 20);
+                        Assert.Contains(original, v => v.position.x == rect.center.x);
+                    }
+                    if (type != UIMirror.Type.Horizontal)
+                    {
+                        Assert.All(original, v => Assert.InRange(v.position.y, rect.yMin, rect.center.y));
+                        Assert.Contains(original, v => v.position.y == rect.yMin + 10);
+                        Assert.Contains(original, v => v.position.y == rect.center.y);
+                    }
+                }
+            }
+        }
+    }
+
+    [Fact]
     public void UIMirrorFlipsTheUVsOfOddTiles()
     {
         using (new TestHost())
@@ -168,7 +200,7 @@ public class UITests
     }
 
     [Fact]
-    public void ButtonExCallsPointerListenersOnlyWhileActiveAndInteractable()
+    public void ButtonExPushesDownAndCallsPointerListenersOnlyWhileActiveAndInteractable()
     {
         using (new TestHost())
         {
@@ -176,14 +208,21 @@ public class UITests
             var events = new List<string>();
             button.onDown.AddListener(data => events.Add("down"));
             button.onUp.AddListener(data => events.Add("up"));
+            button.transform.localScale = new Vector3(2, 2, 2);
             button.OnPointerDown(new PointerEventData());
+            Assert.Equal(new Vector3(1.7f, 1.7f, 1.7f), button.transform.localScale);
             button.OnPointerUp(new PointerEventData());
+            Assert.Equal(new Vector3(2, 2, 2), button.transform.localScale);
+            button.pushDownAnim = false;
+            button.OnPointerDown(new PointerEventData());
+            Assert.Equal(new Vector3(2, 2, 2), button.transform.localScale);
+            button.pushDownAnim = true;
             button.interactable = false;
             button.OnPointerDown(new PointerEventData());
             button.interactable = true;
             button.enabled = false;
             button.OnPointerUp(new PointerEventData());
-            Assert.Equal(new[] { "down", "up" }, events);
+            Assert.Equal(new[] { "down", "up", "down" }, events);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Transform and RectTransform, a plain parent/child hierarchy with
-// local position and rotation (scale is not modelled).
+// local position, rotation and scale (scale is kept, not applied to positions).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -12,6 +12,7 @@ namespace UnityEngine
 
         public Vector3 localPosition;
         public Quaternion localRotation = Quaternion.identity;
+        public Vector3 localScale = new Vector3(1, 1, 1);
 
         public Transform parent { get { return m_Parent; } set { SetParent(value); } }
 
@@ -80,6 +81,7 @@ namespace UnityEngine
             other.Attach(gameObject);
             other.localPosition = localPosition;
             other.localRotation = localRotation;
+            other.localScale = localScale;
             other.m_Parent = m_Parent;
             other.m_Children = m_Children;
             foreach (var child in m_Children) child.m_Parent = other;

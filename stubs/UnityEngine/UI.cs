@@ -231,6 +231,8 @@ namespace UnityEngine.UI
     public class Button : Selectable
     {
         protected Button() { }
+
+        public virtual void OnPointerClick(PointerEventData eventData) { }
     }
 
     public class Slider : Selectable
