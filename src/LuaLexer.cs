@@ -463,6 +463,7 @@ internal class LuaLexer
     {
         char ch = m_Content[m_Offset - 1];
         bool isInterger = true;
+        bool isHex = false;
         m_LastString.Length = 0;
         int size = 0;
         do
@@ -479,7 +480,12 @@ internal class LuaLexer
                 break;
             }
 
-            if (isInterger && (ch == '.' || ch == 'e' || ch == 'E'))
+            if (ch == 'x' || ch == 'X')
+            {
+                isHex = true;
+            }
+            // In hex, e and E are digits rather than an exponent.
+            if (isInterger && (ch == '.' || (!isHex && (ch == 'e' || ch == 'E'))))
             {
                 isInterger = false;
             }
@@ -496,13 +502,13 @@ internal class LuaLexer
             {
                 if (numberString.StartsWith("0x") || numberString.StartsWith("0X"))
                 {
-                    // Hex needs a "0x" or "0X" prefix; values outside the int range throw and are
+                    // Hex needs a "0x" or "0X" prefix; values outside the long range throw and are
                     // caught below.
-                    m_LastNumber = (double)int.Parse(numberString.Substring(2), System.Globalization.NumberStyles.HexNumber);
+                    m_LastNumber = (double)long.Parse(numberString.Substring(2), System.Globalization.NumberStyles.HexNumber);
                 }
                 else
                 {
-                    m_LastNumber = (double)int.Parse(numberString);
+                    m_LastNumber = (double)long.Parse(numberString);
                 }
             }
             else

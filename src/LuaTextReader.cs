@@ -38,8 +38,8 @@ public class LuaTextReader
     }
 
     /// <summary>
-    /// Dispatches on the current token without consuming it. An unexpected token is logged and
-    /// yields null, and the lexer does not advance.
+    /// Dispatches on the current token without consuming it. An unexpected token is logged,
+    /// consumed and yields null.
     /// </summary>
     private object ReadObject(Type type)
     {
@@ -62,6 +62,7 @@ public class LuaTextReader
             default:
                 Debug.LogErrorFormat("Unexpected token({0}) found in line {1}",
                     luaToken, GetCurrentLine());
+                Discard();
                 return null;
         }
     }
@@ -229,7 +230,7 @@ public class LuaTextReader
             if (key != null)
                 dict.Add(key, val);
         }
-        while (!TestDiscardOptional(LuaToken.TK_BRACE_CLOSE));
+        while (!TestDiscardTableEnd());
 
         return dict;
     }
@@ -253,7 +254,7 @@ public class LuaTextReader
             TestDiscard(LuaToken.TK_COMMA);
             list.Add(val);
         }
-        while (!TestDiscardOptional(LuaToken.TK_BRACE_CLOSE));
+        while (!TestDiscardTableEnd());
 
         // ToArray(elementType) needs every element to be assignable to the element type; nulls
         // become default values for value types only if ReadObject produced them.
@@ -281,7 +282,7 @@ public class LuaTextReader
             TestDiscard(LuaToken.TK_COMMA);
             field.SetValue(obj, val);
         }
-        while (!TestDiscardOptional(LuaToken.TK_BRACE_CLOSE));
+        while (!TestDiscardTableEnd());
 
         return obj;
     }
@@ -345,6 +346,20 @@ public class LuaTextReader
         {
             return false;
         }
+    }
+
+    /// <summary>
+    /// Consumes the "}" that closes a table. Text that ends inside a table ends it too, logged as a
+    /// missing "}".
+    /// </summary>
+    private bool TestDiscardTableEnd()
+    {
+        if (TestOptional(LuaToken.TK_EOF))
+        {
+            TestDiscard(LuaToken.TK_BRACE_CLOSE);
+            return true;
+        }
+        return TestDiscardOptional(LuaToken.TK_BRACE_CLOSE);
     }
 
     /// <summary>

@@ -36,6 +36,14 @@ public class LuaFileRecord
     public Matrix4x4 matrix;
 }
 
+public class JsonHero
+{
+    public string name;
+    public int level;
+    public int[] items;
+    public LuaFileFruit kind;
+}
+
 public class DataTests
 {
     [Fact]
@@ -64,6 +72,18 @@ public class DataTests
         Assert.Equal("lua", bundle.Get<string>("name"));
         Assert.Empty(bundle.Get<int[]>("deps"));
         Assert.Equal(0, manifest.Get<Dbase>("assets").Get<int>("Assets/Media/Lua/64bit/Bootstrap.lua.bytes"));
+    }
+
+    [Fact]
+    public void JsonRestoresTypedTargets()
+    {
+        var text = Json.SaveTo(new JsonHero { name = "ann", level = 3, items = new[] { 4, 5 }, kind = LuaFileFruit.Pear });
+        Assert.Contains("\"Pear\"", text);
+        var back = Json.RestoreFrom<JsonHero>(text);
+        Assert.Equal(new object[] { "ann", 3, LuaFileFruit.Pear }, new object[] { back.name, back.level, back.kind });
+        Assert.Equal(new[] { 4, 5 }, back.items);
+        Assert.Equal(new[] { 1, 2 }, Json.RestoreFrom<int[]>("[1, 2]"));
+        Assert.Equal(1.0, Json.RestoreFrom<Dictionary<string, double>>("{\"a\": 1}")["a"]);
     }
 
     [Fact]
@@ -131,6 +151,34 @@ public class DataTests
 
         var created = new LuaTextReader("create_object(\"LuaFileRecord\") { [\"id\"] = 5, [\"fruit\"] = LuaFileFruit.Apple, }").Read();
         Assert.Equal(5, Assert.IsType<LuaFileRecord>(created).id);
+    }
+
+    [Fact]
+    public void LuaLexerReadsWholeNumbersPastIntAndHexAsLong()
+    {
+        using (var host = new TestHost())
+        {
+            var text = LuaFile.SaveTo(new Dictionary<string, long> { { "big", 5000000000L } });
+            Assert.Equal(5000000000L, LuaFile.RestoreFrom<Dictionary<string, long>>(text)["big"]);
+            Assert.Equal(new[] { 30L, 4294967296L, 1000L, -5000000000L }, LuaFile.RestoreFrom<long[]>("{ 0x1E, 0x100000000, 1e3, -5000000000, }"));
+            Assert.Empty(host.Errors);
+        }
+    }
+
+    [Fact]
+    public void LuaTextReaderEndsOnCutOffTablesAndUnexpectedTokens()
+    {
+        using (var host = new TestHost())
+        {
+            Assert.Equal(new[] { 1, 2 }, LuaFile.RestoreFrom<int[]>("{ 1, 2"));
+            Assert.Equal(1, LuaFile.RestoreFrom<Dictionary<string, int>>("{ [\"a\"] = 1,")["a"]);
+            var record = LuaFile.RestoreFrom<LuaFileRecord>("{ [\"id\"] = 3, [\"child\"] = { [\"id\"] = 4,");
+            Assert.Equal(new[] { 3, 4 }, new[] { record.id, record.child.id });
+            host.AssertLogged("Expected token TK_BRACE_CLOSE, got TK_EOF");
+            Assert.Equal(new object[] { 1.0, null, 2.0 }, new LuaTextReader("{ 1 + 2, }").Read());
+            Assert.Equal(new object[] { 1.0, null, 2.0 }, new LuaTextReader("{ 1; 2 }").Read());
+            host.AssertLogged("Unexpected token(TK_SEMICOLON)");
+        }
     }
 
     [Fact]

@@ -1,6 +1,8 @@
-// Replacement for the JsonFx reader and writer, handing on to System.Text.Json. Objects read as
-// Dictionary<string, object> (or as T itself when T is a dictionary type), arrays as object[],
-// integers as int when they fit and long otherwise, other numbers as double.
+// Replacement for the JsonFx reader and writer, handing on to System.Text.Json. For untyped targets
+// (object, object[], dictionaries of string to object) objects read as Dictionary<string, object>
+// (or as T itself), arrays as object[], integers as int when they fit and long otherwise, other
+// numbers as double. Any other target is filled by System.Text.Json: public fields and properties
+// by name, enums by name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,13 +11,21 @@ using System.Reflection;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace JsonFx.Json
 {
     public class JsonReader
     {
+        static readonly JsonSerializerOptions s_Typed = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
+
         public static T Deserialize<T>(string value)
         {
+            var type = typeof(T);
+            if (type != typeof(object) && type != typeof(object[]) && !typeof(IDictionary<string, object>).IsAssignableFrom(type))
+            {
+                return JsonSerializer.Deserialize<T>(value, s_Typed);
+            }
             using (var document = JsonDocument.Parse(value))
             {
                 return (T)Read(document.RootElement, typeof(T));
