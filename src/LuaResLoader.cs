@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text;
 using LuaInterface;
@@ -28,9 +29,12 @@ public class LuaResLoader : LuaFileUtils
             return Encoding.UTF8.GetBytes(code);
         }
 
-        if (Startup.Instance.useLuaAssetbundle)
+        // Only the files that the manifest lists are asked of the bundle; the rest come from disk.
+        var path = string.Format("{0}/{1}.bytes", LuaConst.assetsDir, fileName);
+        int slash = path.LastIndexOf('/');
+        if (Startup.Instance.useLuaAssetbundle && Array.IndexOf(ResourceManager.GetLuaFiles(ResourceManager.MEDIA_PATH + path.Substring(0, slash)), path.Substring(slash + 1)) >= 0)
         {
-            var req = ResourceManager.LoadAsset(string.Format("{0}/{1}.bytes", LuaConst.assetsDir, fileName), typeof(TextAsset));
+            var req = ResourceManager.LoadAsset(path, typeof(TextAsset));
             if (req != null)
             {
                 var text = req.asset as TextAsset;

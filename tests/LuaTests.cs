@@ -50,11 +50,12 @@ public class LuaTests
                 print('json', cjson.encode({ a = { 1, 2 } }), require('cjson.safe').decode('[') == nil)
                 print('lpeg', lpeg.match(lpeg.P('ab'), 'abc'))
                 print('empty', type(require 'pb'), type(require 'struct'), type(require 'cmsgpack'), type(require 'cmsgpack.safe'))
-                print('socket', type(require('socket.core').gettime()), type(require('mime.core').b64))", "test");
+                print('socket', type(require('socket.core').gettime()), type(require('mime.core').b64), type(require('socket').connect))", "test");
             game.Host.AssertLogged("json\t{\"a\":[1,2]}\ttrue");
             game.Host.AssertLogged("lpeg\t3");
             game.Host.AssertLogged("empty\ttable\ttable\ttable\ttable");
-            game.Host.AssertLogged("socket\tnumber\tfunction");
+            game.Host.AssertLogged("socket\tnumber\tfunction\tfunction");
+            Assert.DoesNotContain(game.Host.Logs, line => line.Contains("asset_manifest.json"));
             game.Host.AssertLogged("open lua socket");
         }
     }
