@@ -42,8 +42,8 @@ public class HttpDownLoad
 
         //询问文件的总长度
         totalLength = GetLength(url);
-        // Zero means GetLength failed, with the error code set, or the server reported an empty
-        // file.
+        // Zero means GetLength failed or the server gave no length, with the error code set, or
+        // the server reported an empty file.
         if (0 == totalLength)
         {
             onComplete(false, m_ErrorCode);
@@ -176,7 +176,8 @@ public class HttpDownLoad
     }
 
     /// <summary>
-    /// Returns 0 and sets E_HTTP_HEADER_FAIL when the HEAD request throws.
+    /// Returns 0 and sets E_HTTP_HEADER_FAIL when the HEAD request throws or the server gives no
+    /// length.
     /// </summary>
     public int GetLength(string url)
     {
@@ -185,7 +186,15 @@ public class HttpDownLoad
         long totalLength = 0;
         try
         {
-            totalLength = ((HttpWebResponse) request.GetResponse()).ContentLength;
+            using (var response = (HttpWebResponse) request.GetResponse())
+            {
+                totalLength = response.ContentLength;
+            }
+            if (totalLength < 0)
+            {
+                totalLength = 0;
+                m_ErrorCode = ErrorCode.E_HTTP_HEADER_FAIL;
+            }
         }
         catch 
         {

@@ -23,10 +23,7 @@ public class Network
 		foreach (var kv in m_SocketMap)
 		{
 			var socket = kv.Value;
-			if (socket.IsOpen)
-			{
-				socket.Close(1000, "disconnect");
-			}
+			socket.Close(1000, "disconnect");
 		}
 		m_SocketMap = null;
 	}
@@ -55,8 +52,7 @@ public class Network
 		m_SocketMap.TryGetValue(serverName, out socket);
 		if (socket != null)
 		{
-			if (socket.IsOpen)
-				socket.Close(1000, "disconnect");
+			socket.Close(1000, "disconnect");
 			m_SocketMap.Remove(serverName);
 		}
 	}

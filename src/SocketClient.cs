@@ -124,7 +124,7 @@ public class SocketClient
 			client.ReceiveTimeout = 2000;
 			// Turns off Nagle batching so small frames such as ping are sent at once.
 			client.NoDelay = true;
-			client.BeginConnect(strIpAddress, port, new AsyncCallback(OnConnect), null);
+			client.BeginConnect(strIpAddress, port, new AsyncCallback(OnConnect), client);
 		}
 		catch (Exception e)
 		{
@@ -135,23 +135,26 @@ public class SocketClient
 
 	/// <summary>
 	/// Runs on a thread pool thread when the connect attempt ends. A failure is reported as Error
-	/// with null data.
+	/// with null data; an attempt closed while pending reports nothing.
 	/// </summary>
 	void OnConnect(IAsyncResult asr)
 	{
-		if (!client.Connected)
+		TcpClient connecting = (TcpClient)asr.AsyncState;
+		try { connecting.EndConnect(asr); } catch (Exception) { }
+		if (connecting != client)
+			return;
+		if (!connecting.Connected)
 		{
 			Debug.LogErrorFormat("[SERVER {0}] Connect {1}:{2} failed", _conn_server_name, _host, _port);
 			Network.EnqueueEvent(_conn_server_name, this, SocketEvent.Error, null);
 			return;
 		}
 		LOG("OnConnect, begin read");
-		outStream = client.GetStream();
+		outStream = connecting.GetStream();
 		Network.EnqueueEvent(_conn_server_name, this, SocketEvent.Open, null);
-		client.GetStream().BeginRead(byteBuffer, 0, MAX_READ, new AsyncCallback(OnRead), null);
-
-		// IsOpen stays false until the first read has been started.
+		// Set before the first read starts, so a read that fails at once leaves IsOpen false.
 		_connected = true;
+		connecting.GetStream().BeginRead(byteBuffer, 0, MAX_READ, new AsyncCallback(OnRead), null);
 	}
 
 	void WriteMessage(NetBuffer message)
@@ -208,9 +211,12 @@ public class SocketClient
 
 	/// <summary>
 	/// The socket is closed before the Close event is queued, so handlers never see a live client.
+	/// A client that Close has already closed here reports nothing.
 	/// </summary>
 	void OnDisconnected(DisType dis, string msg)
 	{
+		if (client == null)
+			return;
 		Close(0, msg);   //close first
 		Network.EnqueueEvent(_conn_server_name, this, SocketEvent.Close, msg);
 		Debug.LogWarningFormat("{0} closed by the server({1}), Distype={2}", ToString(), msg, dis);
@@ -327,9 +333,12 @@ public class SocketClient
 		Debug.LogWarningFormat("Closed {0} : {1}/{2}", ToString(), code, reason);
 		if (client != null)
 		{
-			if (client.Connected) client.Close();
+			// Cleared first, so the read that the close ends finds no client.
+			TcpClient closing = client;
 			client = null;
+			closing.Close();
 		}
+		_connected = false;
 		// Resets parsing so a reconnect starts on a header.
 		_state = State.WAIT_HEAD;
 		loggedIn = false;

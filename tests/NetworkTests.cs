@@ -146,12 +146,38 @@ public class NetworkTests
             Connect(game, peer, "b");
             Network.Disconnect("a");
             Assert.Equal(0, a.GetStream().Read(new byte[1], 0, 1));
+            Thread.Sleep(100);
+            game.Host.Tick();
+            Assert.False(game.Host.Logged("_OnEvent\tEID_NETWORK_EVENT\ta\tclose"));
             Network.Shutdown();
             Assert.Equal(0, peer.Client.GetStream().Read(new byte[1], 0, 1));
             Network.Init();
 
             Network.EnableDebugInfo(true);
             game.Host.AssertLogged("_OnEvent\tEID_NETWORK_DEBUG_ENABLE\ttrue");
+        }
+    }
+
+    [Fact]
+    public void DisconnectClosesAPendingConnect()
+    {
+        using (var game = new GameRun().Boot())
+        {
+            // A full accept queue leaves the next connect pending.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start(1);
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var queued = new[] { new TcpClient(), new TcpClient() };
+            foreach (var client in queued) client.Connect(IPAddress.Loopback, port);
+            Network.Connect("127.0.0.1", port, "late");
+            Thread.Sleep(100);
+            Network.Disconnect("late");
+            foreach (var client in queued) listener.AcceptTcpClient();
+            Thread.Sleep(1500);
+            game.Host.Tick(3);
+            Assert.False(listener.Pending());
+            Assert.False(game.Host.Logged("_OnEvent\tEID_NETWORK_EVENT\tlate"));
+            listener.Stop();
         }
     }
 
@@ -175,6 +201,7 @@ public class NetworkTests
             Assert.Equal(ping, peer.Read(15));
             Assert.Equal(pong, peer.Read(15));
             socket.Close();
+            Assert.False(socket.IsOpen);
             GameThreadQueue.Shutdown();
         }
     }

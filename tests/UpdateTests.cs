@@ -107,7 +107,8 @@ public class UpdateTests
                     while (true)
                     {
                         var context = listener.GetContext();
-                        context.Response.ContentLength64 = context.Request.HttpMethod == "HEAD" ? 100 : 50;
+                        if (context.Request.Url.AbsolutePath == "/unsized") context.Response.SendChunked = true;
+                        else context.Response.ContentLength64 = context.Request.HttpMethod == "HEAD" ? 100 : 50;
                         if (context.Request.HttpMethod != "HEAD") context.Response.OutputStream.Write(new byte[50], 0, 50);
                         context.Response.Close();
                     }
@@ -119,6 +120,7 @@ public class UpdateTests
             try
             {
                 Assert.Equal(Tuple.Create(false, HttpDownLoad.ErrorCode.E_HTTP_DISCONNECT), Download(host, "http://127.0.0.1:" + port + "/short", path));
+                Assert.Equal(Tuple.Create(false, HttpDownLoad.ErrorCode.E_HTTP_HEADER_FAIL), Download(host, "http://127.0.0.1:" + port + "/unsized", path + ".new"));
             }
             finally
             {
