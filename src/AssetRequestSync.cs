@@ -23,7 +23,7 @@ public class AssetRequestSync : AssetRequest
 
         AssetBundle assetBundle = null;
         if (m_BundleReq != null) assetBundle = m_BundleReq.Bundle;
-        else assetBundle = (m_BundleReq as BundleRequestAsync).Bundle;
+        else assetBundle = (m_BundleReq as BundleRequestAsync)?.Bundle;
 
         if (assetBundle != null)
             asset = assetBundle.LoadAsset(Name, AssetType);

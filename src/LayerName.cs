@@ -2,7 +2,7 @@ public class LayerName
 {
     public const string Default = "Default";
     public const string TransparentFx = "TransparentFX";
-    public const string IgnoreRaycast = "Ignore RayCast";
+    public const string IgnoreRaycast = "Ignore Raycast";
     public const string Water = "Water";
     public const string UI = "UI";
     public const string Baking = "Baking";

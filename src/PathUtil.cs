@@ -97,7 +97,8 @@ public class PathUtil
 		if (exclusive_ext)
 		{
 			pos = path.LastIndexOf('.');
-			if (pos > 0)
+			// Only a dot inside the file name, after its first character, starts the extension.
+			if (pos > path.LastIndexOf('/') + 1)
 			{
 				path = path.Substring(0, pos);
 			}

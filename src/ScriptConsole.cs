@@ -100,7 +100,7 @@ internal class ScriptConsole
 	[DllImport(Kernel32)]
 	static extern Int32 WriteConsoleA(IntPtr hConsoleOutput, byte[] lpBuffer, uint nNumberOfCharsToWrite, out uint lpNumberOfCharsWritten, IntPtr lpReserved);
 
-	[DllImport(Kernel32)]
+	[DllImport(Kernel32, SetLastError = true)]
 	static extern Int32 ReadConsoleA(IntPtr hConsoleInput, byte[] lpBuffer, uint nNumberOfCharsToRead, out uint lpNumberOfCharsRead, IntPtr pInputControl);
 
 	[DllImport(Kernel32)]
@@ -156,8 +156,9 @@ internal class ScriptConsole
 			Thread thread = new Thread(ConsoleDaemon);
 			// A background thread does not keep the process alive if Shutdown is never called.
 			thread.IsBackground = true;
-			thread.Start();
+			// Cleared before the thread starts, so a thread that exits at once is not overwritten.
 			m_DeamonExited = false;
+			thread.Start();
 		}
 		catch (Exception e)
 		{
@@ -306,7 +307,7 @@ internal class ScriptConsole
 		uint n;
 		if (ReadConsoleA(m_InputHandle, m_RecvBuf, (uint)m_RecvBuf.Length, out n, IntPtr.Zero) == 0)
 		{
-			uint err = GetLastError();
+			uint err = (uint)Marshal.GetLastWin32Error();
 			// These error codes are treated as a closed console and end the daemon quietly. Any
 			// other error is logged and still falls through to the n check.
 			if (err == ERROR_PIPE_NOT_CONNECTED || err == ERROR_ACCESS_DENIED || err == ERROR_SUCCESS)

@@ -85,6 +85,10 @@ public class CameraTests
             CameraManager.SwitchToCamera("None");
             host.AssertLogged("无法找到相机(None)");
             Assert.Same(cameras[1], CameraManager.ActiveVirtualCamera);
+
+            foreach (var camera in cameras) camera.enabled = false;
+            CameraManager.SwitchToCamera("Default");
+            Assert.Equal(100, cameras[0].Priority);
         }
     }
 

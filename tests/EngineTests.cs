@@ -191,6 +191,8 @@ public class EngineTests
             Assert.Same(c.transform, root.transform.FindEx("A/B/C"));
             Assert.Same(c.transform, root.transform.FindEx("C"));
             Assert.NotNull(root.transform.FindEx<Canvas>("B/C"));
+            Assert.Null(root.transform.FindEx<Canvas>("A/None"));
+            Assert.Null(c.GetComponent<Canvas>().FindEx<Canvas>("None"));
             Assert.Null(root.transform.FindEx("A/C2"));
             Assert.Single(root.transform.FindChildren("C2"));
 
@@ -234,8 +236,19 @@ public class EngineTests
             Assert.Null(ClientUtil.GetCommandlineArg(args[args.Length - 1]));
             Assert.Null(ClientUtil.GetCommandlineArg("--no-such-argument"));
 
-            var seconds = (long)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds;
-            Assert.InRange(ClientUtil.GetTimeStamp(), seconds - 2, seconds + 2);
+            var seconds = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.InRange(ClientUtil.GetTimeStamp(), seconds - 2, seconds + 2);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
 
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", ClientUtil.Md5("abc"));
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Md5.Encode("abc"));

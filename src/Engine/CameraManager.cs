@@ -126,7 +126,8 @@ namespace Engine
             m_CinemachineBrain.m_DefaultBlend.m_Time = blendTime;
             // Only the current camera is lowered, so any other camera at 100 or above can still
             // compete with the target.
-            currentCamera.Priority = DEFAULT_CAM_PRIORITY;
+            if (currentCamera != null)
+                currentCamera.Priority = DEFAULT_CAM_PRIORITY;
             virtualCamera.Priority = ACTIVE_CAM_PRIORITY;
         }
 

@@ -33,6 +33,8 @@ namespace Engine
         //回调函数
         public static void SetLuaFunction(LuaFunction func)
         {
+            if (m_LuaCallback != null && m_LuaCallback != func)
+                m_LuaCallback.Dispose();
             m_LuaCallback = func;
         }
     }

@@ -31,7 +31,7 @@ namespace FindEx
         static public T FindEx<T>(this Transform transform, string path) where T : Component
         {
             var tran = FindEx(transform, path);
-            return tran.GetComponent<T>();
+            return tran != null ? tran.GetComponent<T>() : null;
         }
 
         static public Transform FindEx(this Component component, string path)
@@ -42,7 +42,7 @@ namespace FindEx
         static public T FindEx<T>(this Component component, string path) where T : Component
         {
             var tran = FindEx(component.transform, path);
-            return tran.GetComponent<T>();
+            return tran != null ? tran.GetComponent<T>() : null;
         }
 
         /// <summary>
