@@ -186,6 +186,10 @@ internal class LuaLexer
                     return LuaToken.TK_GT;
 
                 case '~':
+                    if (Peek(out ch) && ch == '=')
+                    {
+                        Discard(1);
+                    }
                     return LuaToken.TK_NE;
 
                 case '"':
@@ -269,9 +273,11 @@ internal class LuaLexer
     {
         char ch = '0';
 
-        // Entered with the first '-' already consumed; this skips the second.
+        // Entered with the first '-' already consumed; this skips the second. As with long
+        // strings, "[[" or "[=" opens a block comment and a single '[' is line comment text.
         Discard(1);
-        if (Peek(out ch) && ch == '[')
+        char next;
+        if (Peek(out ch) && ch == '[' && Peek(out next, 1) && (next == '[' || next == '='))
         {
             Discard(1);
             int level = 0;

@@ -15,6 +15,7 @@ public class LuaTextReader
     public LuaTextReader(string content)
     {
         m_Lexer = new LuaLexer(content);
+        m_Lexer.Next();
     }
 
     public T Read<T>()
@@ -28,12 +29,12 @@ public class LuaTextReader
     }
 
     /// <summary>
-    /// Advances to the first token, then dispatches on it; every Read* helper below expects the
-    /// current token to be its first one and leaves the lexer on the token after the value.
+    /// Dispatches on the current token, which the constructor or the previous read left on the
+    /// first token of this value; every Read* helper below expects the current token to be its
+    /// first one and leaves the lexer on the token after the value.
     /// </summary>
     private object Read(Type type)
     {
-        m_Lexer.Next();
         return ReadObject(type);
     }
 
@@ -103,6 +104,9 @@ public class LuaTextReader
         // gives 3 and a value outside the target's range throws.
         if (type == null)
             return number;
+        // An enum value with no named member is written as its number.
+        if (type.IsEnum)
+            return Enum.ToObject(type, (long)number);
         return Convert.ChangeType(number, type);
     }
 
@@ -110,6 +114,8 @@ public class LuaTextReader
     {
         var value = GetLastString();
         Discard();
+        if (type == typeof(char))
+            return Convert.ToChar(value);
         return value;
     }
 
@@ -265,8 +271,8 @@ public class LuaTextReader
     }
 
     /// <summary>
-    /// Only public fields found by name are filled. GetField returns null for an unknown or
-    /// non-public name, and the next line would then fail.
+    /// Only public fields found by name are filled. An entry for an unknown or non-public name is
+    /// read untyped and skipped.
     /// </summary>
     private object ReadClass(Type type)
     {
@@ -278,9 +284,10 @@ public class LuaTextReader
             TestDiscard(LuaToken.TK_SQUARE_BRACKET_RIGHT);
             TestDiscard(LuaToken.TK_ASSIGN);
             var field = type.GetField(name);
-            var val = ReadObject(field.FieldType);
+            var val = ReadObject(field != null ? field.FieldType : null);
             TestDiscard(LuaToken.TK_COMMA);
-            field.SetValue(obj, val);
+            if (field != null)
+                field.SetValue(obj, val);
         }
         while (!TestDiscardTableEnd());
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 /// <summary>
@@ -130,6 +131,10 @@ internal class LuaTextWriter
         {
             WriteString((string)value);
         }
+        else if (type == typeof(char))
+        {
+            WriteChar((char)value);
+        }
         else
         {
             WriteUserObject((object)value);
@@ -139,9 +144,13 @@ internal class LuaTextWriter
     private void WriteEnum(object value)
     {
         var enumType = value.GetType();
-        // Written as TypeName.ValueName. Enum.GetName gives null for a value with no named member,
-        // which leaves the part after the dot empty.
-        m_Buffer.AppendFormat("{0}.{1}", enumType.Name, Enum.GetName(enumType, value));
+        // Written as TypeName.ValueName. A value with no named member, such as a combination of
+        // flags, is written as its number.
+        var valueName = Enum.GetName(enumType, value);
+        if (valueName == null)
+            m_Buffer.Append(Enum.Format(enumType, value, "D"));
+        else
+            m_Buffer.AppendFormat("{0}.{1}", enumType.Name, valueName);
     }
 
     /// <summary>
@@ -234,7 +243,7 @@ internal class LuaTextWriter
 
     private void WriteChar(char value)
     {
-        m_Buffer.AppendFormat("'{0}'", value);
+        WriteString(value.ToString());
     }
 
     private void WriteInt8(sbyte value)
@@ -279,14 +288,14 @@ internal class LuaTextWriter
 
     private void WriteReal32(float value)
     {
-        // Formatting uses the current culture, so in a locale with a comma decimal separator 1.5
-        // is written as "1,5" and the reader would split it.
-        m_Buffer.Append(value);
+        // Invariant culture keeps '.' as the decimal point, so a comma locale does not write 1.5 as
+        // "1,5", which the reader would split.
+        m_Buffer.Append(value.ToString(CultureInfo.InvariantCulture));
     }
 
     private void WriteReal64(double value)
     {
-        m_Buffer.Append(value);
+        m_Buffer.Append(value.ToString(CultureInfo.InvariantCulture));
     }
 
     /// <summary>
@@ -394,7 +403,7 @@ internal class LuaTextWriter
     private static void OnSerializeColor(StringBuilder dest, object value)
     {
         var color = (UnityEngine.Color)value;
-        dest.AppendFormat("Color({0}, {1}, {2}, {3})", color.r, color.g, color.b, color.a);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Color({0}, {1}, {2}, {3})", color.r, color.g, color.b, color.a);
     }
 
     private static void OnSerializeColor32(StringBuilder dest, object value)
@@ -406,7 +415,7 @@ internal class LuaTextWriter
     private static void OnSerializeRect(StringBuilder dest, object value)
     {
         var rect = (UnityEngine.Rect)value;
-        dest.AppendFormat("Rect({0}, {1}, {2}, {3})",
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Rect({0}, {1}, {2}, {3})",
             rect.position.x, rect.position.y, rect.size.x, rect.size.y);
     }
 
@@ -414,63 +423,63 @@ internal class LuaTextWriter
     {
         // Written as center and size, the arguments of new Bounds(center, size) in the reader.
         var bound = (UnityEngine.Bounds)value;
-        dest.AppendFormat("Bounds({0}, {1}, {2}, {3}, {4}, {5})",
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Bounds({0}, {1}, {2}, {3}, {4}, {5})",
                 bound.center.x, bound.center.y, bound.center.z, bound.size.x, bound.size.y, bound.size.z);
     }
 
     private static void OnSerializePlane(StringBuilder dest, object value)
     {
         var plane = (UnityEngine.Plane)value;
-        dest.AppendFormat("Plane({0}, {1}, {2}, {3})",
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Plane({0}, {1}, {2}, {3})",
             plane.normal.x, plane.normal.y, plane.normal.z, plane.distance);
     }
 
     private static void OnSerializeRay(StringBuilder dest, object value)
     {
         var ray = (UnityEngine.Ray)value;
-        dest.AppendFormat("Ray({0}, {1}, {2}, {3}, {4}, {5})",
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Ray({0}, {1}, {2}, {3}, {4}, {5})",
             ray.origin.x, ray.origin.y, ray.origin.z, ray.direction.x, ray.direction.y, ray.direction.z);
     }
 
     private static void OnSerializeRay2D(StringBuilder dest, object value)
     {
         var ray = (UnityEngine.Ray2D)value;
-        dest.AppendFormat("Ray2D({0}, {1}, {2}, {3})",
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Ray2D({0}, {1}, {2}, {3})",
             ray.origin.x, ray.origin.y, ray.direction.x, ray.direction.y);
     }
 
     private static void OnSerializeVector2(StringBuilder dest, object value)
     {
         var vector = (UnityEngine.Vector2)value;
-        dest.AppendFormat("Vector2({0}, {1})", vector.x, vector.y);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Vector2({0}, {1})", vector.x, vector.y);
     }
 
     private static void OnSerializeVector3(StringBuilder dest, object value)
     {
         var vector = (UnityEngine.Vector3)value;
-        dest.AppendFormat("Vector3({0}, {1}, {2})", vector.x, vector.y, vector.z);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Vector3({0}, {1}, {2})", vector.x, vector.y, vector.z);
     }
 
     private static void OnSerializeVector4(StringBuilder dest, object value)
     {
         var vector = (UnityEngine.Vector4)value;
-        dest.AppendFormat("Vector4({0}, {1}, {2}, {3})", vector.x, vector.y, vector.z, vector.w);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Vector4({0}, {1}, {2}, {3})", vector.x, vector.y, vector.z, vector.w);
     }
 
     private static void OnSerializeQuaternion(StringBuilder dest, object value)
     {
         var q = (UnityEngine.Quaternion)value;
-        dest.AppendFormat("Quaternion({0}, {1}, {2}, {3})", q.x, q.y, q.z, q.w);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "Quaternion({0}, {1}, {2}, {3})", q.x, q.y, q.z, q.w);
     }
 
     private static void OnSerializeMatrix4(StringBuilder dest, object value)
     {
         var m = (UnityEngine.Matrix4x4)value;
         dest.Append("Matrix4(");
-        dest.AppendFormat("{0}, {1}, {2}, {3}, ", m.m00, m.m01, m.m02, m.m03);
-        dest.AppendFormat("{0}, {1}, {2}, {3}, ", m.m10, m.m11, m.m12, m.m13);
-        dest.AppendFormat("{0}, {1}, {2}, {3}, ", m.m20, m.m21, m.m22, m.m23);
-        dest.AppendFormat("{0}, {1}, {2}, {3}", m.m30, m.m31, m.m32, m.m33);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}, ", m.m00, m.m01, m.m02, m.m03);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}, ", m.m10, m.m11, m.m12, m.m13);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}, ", m.m20, m.m21, m.m22, m.m23);
+        dest.AppendFormat(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", m.m30, m.m31, m.m32, m.m33);
         dest.Append(")");
     }
 }

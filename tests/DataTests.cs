@@ -16,6 +16,7 @@ public class LuaFileRecord
     public float speed;
     public string name;
     public string missing;
+    public char grade;
     public bool alive;
     public LuaFileFruit fruit;
     public int[] scores;
@@ -89,11 +90,27 @@ public class DataTests
     [Fact]
     public void LuaFileRoundTripsEveryKindOfValue()
     {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            RoundTrip();
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal((LuaFileFruit)5, LuaFile.RestoreFrom<LuaFileFruit>(LuaFile.SaveTo((LuaFileFruit)5)));
+        Assert.Equal(3, LuaFile.RestoreFrom<LuaFileRecord>("{ [\"gone\"] = { 1, }, [\"id\"] = 3, }").id);
+    }
+
+    static void RoundTrip()
+    {
         var matrix = new Matrix4x4();
         matrix.m00 = 1; matrix.m13 = -2.5f; matrix.m33 = 4;
         var record = new LuaFileRecord
         {
-            id = -7, speed = 0.25f, name = "say \"hi\"\n\\path\t\u0001end", alive = true, fruit = LuaFileFruit.Pear,
+            id = -7, speed = 0.25f, name = "say \"hi\"\n\\path\t\u0001end", grade = '"', alive = true, fruit = LuaFileFruit.Pear,
             scores = new[] { 3, 1 }, tags = new List<string> { "x", "y" }, counts = new Dictionary<string, int> { { "gold", 12 } },
             child = new LuaFileRecord { id = 2, name = "kid" },
             v2 = new Vector2(1, 2), v3 = new Vector3(1, -2, 3), v4 = new Vector4(1, 2, 3, 4), rotation = new Quaternion(0, 0.6f, 0, 0.8f),
@@ -107,6 +124,7 @@ public class DataTests
         Assert.Equal(0.25f, back.speed);
         Assert.Equal(record.name, back.name);
         Assert.Null(back.missing);
+        Assert.Equal('"', back.grade);
         Assert.True(back.alive);
         Assert.Equal(LuaFileFruit.Pear, back.fruit);
         Assert.Equal(record.scores, back.scores);
@@ -133,7 +151,7 @@ public class DataTests
     {
         using (var host = new TestHost())
         {
-            var text = "-- a line comment\n{ 'it\\'s', \"\\65\\0661\\a\\'\", [==[long ]] \"text\"]==], --[[ block ]]-- 'x', }";
+            var text = "-- a line comment\n--[ also a line comment\n{ 'it\\'s', \"\\65\\0661\\a\\'\", [==[long ]] \"text\"]==], --[[ block ]]-- 'x', }";
             var values = LuaFile.RestoreFrom<string[]>(text);
             Assert.Equal(new[] { "it's", "AB1\a'", "long ]] \"text\"", "x" }, values);
             Assert.Empty(host.Errors);
@@ -145,6 +163,10 @@ public class DataTests
     [Fact]
     public void LuaTextReaderReadsUntypedValuesAndCreatedObjects()
     {
+        var reader = new LuaTextReader("true -2.5");
+        Assert.Equal(new object[] { true, -2.5 }, new[] { reader.Read(), reader.Read() });
+        var lexer = new LuaLexer("a ~= b");
+        Assert.Equal(new[] { LuaToken.TK_NAME, LuaToken.TK_NE, LuaToken.TK_NAME, LuaToken.TK_EOF }, new[] { lexer.Next(), lexer.Next(), lexer.Next(), lexer.Next() });
         var values = new LuaTextReader("{ true, -2.5, 'x', nil, { ['k'] = false } }").Read() as object[];
         Assert.Equal(new object[] { true, -2.5, "x", null }, new[] { values[0], values[1], values[2], values[3] });
         Assert.Equal(false, ((Dictionary<object, object>)values[4])["k"]);
