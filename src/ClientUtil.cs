@@ -38,16 +38,16 @@ public class ClientUtil
 
     public static string GetCommandlineArg(string name)
     {
-        string[] argss = Environment.GetCommandLineArgs();
-        for (int i = 0; i < argss.Length; i++)
+        string[] args = Environment.GetCommandLineArgs();
+        for (int i = 0; i < args.Length; i++)
         {
-            if (argss[i] == name)
+            if (args[i] == name)
             {
-                if (i + 1 >= argss.Length)
+                if (i + 1 >= args.Length)
                 {
                     return null;
                 }
-                return argss[i + 1];
+                return args[i + 1];
             }
         }
         return null;

@@ -30,7 +30,7 @@ public class HttpDownLoad
     /// request, copies the body on a pool thread and reports progress every 0.1 s. onComplete gets
     /// E_OK on success.
     /// </summary>
-    public IEnumerator Start(string url, string filePath, OnComplete onComplete, System.Action<float> onPregress = null)
+    public IEnumerator Start(string url, string filePath, OnComplete onComplete, System.Action<float> onProgress = null)
     {
         int lStartPos = 0;
         int totalLength;
@@ -134,21 +134,21 @@ public class HttpDownLoad
 
         while (!m_IsDone)
         {
-            if (onPregress != null)
+            if (onProgress != null)
             {
                 // Example: 3 MB written of a 12 MB file reports 0.25.
                 Progress = m_CurrLength / (float) totalLength;
-                onPregress(Progress);
+                onProgress(Progress);
             }
 
             yield return new WaitForSeconds(0.1f);
         }
 
         // One more report once the copy has ended, so a finished download reaches 1.
-        if (onPregress != null)
+        if (onProgress != null)
         {
             Progress = m_CurrLength / (float) totalLength;
-            onPregress(Progress);
+            onProgress(Progress);
         }
 
         // Streams are closed only after the worker has set m_IsDone, so the pool thread is no

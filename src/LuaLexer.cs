@@ -468,7 +468,7 @@ internal class LuaLexer
     private LuaToken ReadNumber()
     {
         char ch = m_Content[m_Offset - 1];
-        bool isInterger = true;
+        bool isInteger = true;
         bool isHex = false;
         m_LastString.Length = 0;
         int size = 0;
@@ -491,9 +491,9 @@ internal class LuaLexer
                 isHex = true;
             }
             // In hex, e and E are digits rather than an exponent.
-            if (isInterger && (ch == '.' || (!isHex && (ch == 'e' || ch == 'E'))))
+            if (isInteger && (ch == '.' || (!isHex && (ch == 'e' || ch == 'E'))))
             {
-                isInterger = false;
+                isInteger = false;
             }
             m_LastString.Append(ch);
         }
@@ -504,7 +504,7 @@ internal class LuaLexer
         string numberString = m_LastString.ToString();
         try
         {
-            if (isInterger)
+            if (isInteger)
             {
                 if (numberString.StartsWith("0x") || numberString.StartsWith("0X"))
                 {

@@ -20,7 +20,7 @@ public class ResourceManager
     static List<BundleRequest> m_LoadingBundles; // LoadingBundles
     static List<BundleRequest> m_UnusedBundles; // Unused Bundles
     static Dictionary<AssetRequest, OnResourceLoaded> m_Asset2Callback; // AssetRequest => Callback
-    static Dictionary<string, BundleRequest> m_BunldeMap; // BundleName => BundleRequest
+    static Dictionary<string, BundleRequest> m_BundleMap; // BundleName => BundleRequest
     static Dictionary<string, string[]> m_BundleDepMap; // BundleName => Dependencies
 
     public static bool DebugLog;
@@ -39,7 +39,7 @@ public class ResourceManager
         m_UnusedBundles = new List<BundleRequest>();
         m_Asset2Callback = new Dictionary<AssetRequest, OnResourceLoaded>();
 
-        m_BunldeMap = new Dictionary<string, BundleRequest>();
+        m_BundleMap = new Dictionary<string, BundleRequest>();
         m_BundleDepMap = new Dictionary<string, string[]>();
 
         BetterStreamingAssets.Initialize();
@@ -66,7 +66,7 @@ public class ResourceManager
         {
             pair.Value.Unload();
         }
-        foreach (var pair in m_BunldeMap)
+        foreach (var pair in m_BundleMap)
         {
             pair.Value.Unload();
         }
@@ -79,7 +79,7 @@ public class ResourceManager
         m_LoadingBundles = null;
         m_UnusedBundles = null;
         m_Asset2Callback = null;
-        m_BunldeMap = null;
+        m_BundleMap = null;
         m_BundleDepMap = null;
     }
 
@@ -145,7 +145,7 @@ public class ResourceManager
         }
 
         // Remove unused bundles
-        foreach (var pair in m_BunldeMap)
+        foreach (var pair in m_BundleMap)
         {
             var req = pair.Value;
             if (req.IsDone && req.IsUnused())
@@ -161,7 +161,7 @@ public class ResourceManager
                 var req = m_UnusedBundles[i];
                 req.Unload();
                 // The map key equals req.Name, both set from the bundle name in LoadBundleImpl.
-                m_BunldeMap.Remove(req.Name);
+                m_BundleMap.Remove(req.Name);
 
                 if (DebugLog)
                 {
@@ -407,7 +407,7 @@ public class ResourceManager
     static BundleRequest LoadBundleImpl(string bundleName, bool async)
     {
         BundleRequest bundleReq;
-        if (m_BunldeMap.TryGetValue(bundleName, out bundleReq))
+        if (m_BundleMap.TryGetValue(bundleName, out bundleReq))
         {
             bundleReq.Retain();
             AppendBundleLoading(bundleReq, async);
@@ -427,7 +427,7 @@ public class ResourceManager
         bundleReq.Name = bundleName;
         bundleReq.Load();
         bundleReq.Retain();
-        m_BunldeMap.Add(bundleName, bundleReq);
+        m_BundleMap.Add(bundleName, bundleReq);
         AppendBundleLoading(bundleReq, async);
         if(DebugLog)
             Debug.LogFormat("Load assetbundle name: {0}, async:{1}", bundleName, async);

@@ -32,7 +32,7 @@ internal class ScriptConsole
 	}
 
 	private static bool m_IsInit = false;
-	private static bool m_DeamonExited = false;
+	private static bool m_DaemonExited = false;
 	private static byte[] m_RecvBuf = null;
 	private static IntPtr m_InputHandle;
 	private static IntPtr m_OutputHandle;
@@ -152,12 +152,12 @@ internal class ScriptConsole
 			Console.OutputEncoding = Encoding.GetEncoding("GBK");
 			Console.InputEncoding = Encoding.GetEncoding("GBK");
 
-			// 启动Console输入Deamon
+			// 启动Console输入Daemon
 			Thread thread = new Thread(ConsoleDaemon);
 			// A background thread does not keep the process alive if Shutdown is never called.
 			thread.IsBackground = true;
 			// Cleared before the thread starts, so a thread that exits at once is not overwritten.
-			m_DeamonExited = false;
+			m_DaemonExited = false;
 			thread.Start();
 		}
 		catch (Exception e)
@@ -177,8 +177,8 @@ internal class ScriptConsole
 		// so the loop can see m_IsInit is false.
 		PostMessage(GetConsoleWindow(), WM_KEYDOWN, VK_RETURN, 0);
 
-		// This blocks the calling thread until ConsoleDaemon sets m_DeamonExited.
-		while (m_DeamonExited == false)
+		// This blocks the calling thread until ConsoleDaemon sets m_DaemonExited.
+		while (m_DaemonExited == false)
 		{
 			Debugger.Log("Waiting for console exit");
 			Thread.Sleep(100);
@@ -232,7 +232,7 @@ internal class ScriptConsole
 			}
 			catch (ThreadAbortException)
 			{
-				m_DeamonExited = true;
+				m_DaemonExited = true;
 				break;
 			}
 			catch (Exception e)
@@ -242,7 +242,7 @@ internal class ScriptConsole
 			}
 		}
 
-		m_DeamonExited = true;
+		m_DaemonExited = true;
 	}
 
 	private static void OnConsoleInput(string content)

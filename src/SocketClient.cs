@@ -69,7 +69,7 @@ public class SocketClient
 	public string Host => _host;
 	public int Port => _port;
 
-	public void Destory()
+	public void Destroy()
 	{
 		Close(0, "Destroy");
 		readerNetBuffer.Close();

@@ -121,7 +121,7 @@ public class UIMirror : BaseMeshEffect
         switch (m_Type)
         {
             case Type.Horizontal:
-                MirrorHorizaontal(rect, vertices);
+                MirrorHorizontal(rect, vertices);
                 break;
 
             case Type.Vertical:
@@ -131,7 +131,7 @@ public class UIMirror : BaseMeshEffect
             case Type.Quarter:
                 // The horizontal pass doubles the vertices and the vertical pass doubles them
                 // again, giving four quarters.
-                MirrorHorizaontal(rect, vertices);
+                MirrorHorizontal(rect, vertices);
                 MirrorVertical(rect, vertices);
                 break;
         }
@@ -180,7 +180,7 @@ public class UIMirror : BaseMeshEffect
         switch (m_Type)
         {
             case Type.Horizontal:
-                MirrorHorizaontal(rect, vertices);
+                MirrorHorizontal(rect, vertices);
                 break;
 
             case Type.Vertical:
@@ -188,7 +188,7 @@ public class UIMirror : BaseMeshEffect
                 break;
 
             case Type.Quarter:
-                MirrorHorizaontal(rect, vertices);
+                MirrorHorizontal(rect, vertices);
                 MirrorVertical(rect, vertices);
                 break;
         }
@@ -419,7 +419,7 @@ public class UIMirror : BaseMeshEffect
         switch (m_Type)
         {
             case Type.Horizontal:
-                ReverseHorizantal(rect, vertices);
+                ReverseHorizontal(rect, vertices);
                 break;
 
             case Type.Vertical:
@@ -427,13 +427,13 @@ public class UIMirror : BaseMeshEffect
                 break;
 
             case Type.Quarter:
-                ReverseHorizantal(rect, vertices);
+                ReverseHorizontal(rect, vertices);
                 ReverseVertical(rect, vertices);
                 break;
         }
     }
 
-    private void ReverseHorizantal(Rect rect, List<UIVertex> vertices)
+    private void ReverseHorizontal(Rect rect, List<UIVertex> vertices)
     {
         int count = vertices.Count;
         for (int i = 0; i < count; i++)
@@ -455,14 +455,14 @@ public class UIMirror : BaseMeshEffect
         {
             var vertex = vertices[i];
             var position = vertex.position;
-            // Same flip as ReverseHorizantal, applied to y within the bottom half.
+            // Same flip as ReverseHorizontal, applied to y within the bottom half.
             position.y = rect.center.y * 2f - position.y - rect.height * 0.5f;
             vertex.position = position;
             vertices[i] = vertex;
         }
     }
 
-    private void MirrorHorizaontal(Rect rect, List<UIVertex> vertices)
+    private void MirrorHorizontal(Rect rect, List<UIVertex> vertices)
     {
         // The count is taken before appending, so only the original vertices are reflected; with
         // centre 0, x = -30 becomes 30.

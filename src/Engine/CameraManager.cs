@@ -131,7 +131,7 @@ namespace Engine
             virtualCamera.Priority = ACTIVE_CAM_PRIORITY;
         }
 
-        //设置 mutil channel 的噪点属性
+        //设置 multi-channel 的噪点属性
         public void SetCameraNoise(string name, bool enable, string noiseType = "Handheld_normal_mild", float amplitude = 1.0f, float frequency = 1.0f)
         {
             CinemachineVirtualCamera camera = GetVirtualCamera(name);
