@@ -40,7 +40,7 @@ public class AudioManager : MonoBehaviour
 
     private GameObject _errorHandler;
 
-    private GameObject _criWave;
+    private GameObject _criWare;
 
     private float _deltaTime = 0;
 
@@ -49,8 +49,8 @@ public class AudioManager : MonoBehaviour
         // The last AudioManager to wake becomes Instance.
         Instance = this;
 
-        _criWave = GameObject.Instantiate(ResourceManager.LoadObject("Prefabs/Criware.prefab") as GameObject);
-        _criWave.AddComponent<CriAtom>();
+        _criWare = GameObject.Instantiate(ResourceManager.LoadObject("Prefabs/Criware.prefab") as GameObject);
+        _criWare.AddComponent<CriAtom>();
         _errorHandler = new GameObject("CriWaveErrorHandler");
         _errorHandler.AddComponent<CriWareErrorHandler>();
 

@@ -70,10 +70,10 @@ public class ClientUtil
     /// <returns></returns>
     public static string Md5(string source)
     {
-        MD5CryptoServiceProvider md5_password = new MD5CryptoServiceProvider();
+        MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(source);
-        byte[] enbytes = md5_password.ComputeHash(bytes, 0, bytes.Length);
-        md5_password.Clear();
+        byte[] enbytes = md5.ComputeHash(bytes, 0, bytes.Length);
+        md5.Clear();
         string rst = "";
         for (int i = 0; i < enbytes.Length; i++)
         {

@@ -16,7 +16,7 @@ internal class LuaTextWriter
     /// Exact-type lookup: subclasses or unregistered structs fall through to the public-field table
     /// form.
     /// </summary>
-    private Dictionary<Type, OnSerializeCallback> s_Functions =
+    private Dictionary<Type, OnSerializeCallback> m_Functions =
         new Dictionary<Type, OnSerializeCallback>
         {
             { typeof(UnityEngine.Color), OnSerializeColor },
@@ -202,7 +202,7 @@ internal class LuaTextWriter
     {
         var type = value.GetType();
         OnSerializeCallback callback;
-        if (s_Functions.TryGetValue(type, out callback))
+        if (m_Functions.TryGetValue(type, out callback))
         {
             callback(m_Buffer, value);
         }

@@ -68,7 +68,7 @@ public class NetBuffer
 			Debug.LogError("Invalid msg header");
 			return null;
 		}
-		var not_use = bigEndianConverter.ToUInt32(reader.ReadBytes(4), 0);
+		var timestamp = bigEndianConverter.ToUInt32(reader.ReadBytes(4), 0);
 		var length = bigEndianConverter.ToUInt32(reader.ReadBytes(4), 0);
 		if (length > (uint)(MAX_LENGTH - MessageHead.HeadSize))
 		{
@@ -77,7 +77,7 @@ public class NetBuffer
 		}
 		header = new MessageHead();
 		header.MagicHead = magicHead;
-		header.TimeStamp = not_use;
+		header.TimeStamp = timestamp;
 		header.Length = length;
 		return header;
 	}

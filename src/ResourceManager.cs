@@ -534,13 +534,13 @@ public class ResourceManager
         {
             if (pair.Key.Contains(luaPath))
             {
-                string ex = Path.GetFileName(pair.Key);
-                string path = pair.Key.Replace("/" + ex, string.Empty);
+                string fileName = Path.GetFileName(pair.Key);
+                string path = pair.Key.Replace("/" + fileName, string.Empty);
                 if (!dictionary.ContainsKey(path))
                 {
                     dictionary[path] = new List<string>();
                 }
-                dictionary[path].Add(ex);
+                dictionary[path].Add(fileName);
             }
         }
 

@@ -380,12 +380,12 @@ public class UIMirror : BaseMeshEffect
     {
         // Uses the bounding-box centre rather than the centroid, so both triangles of a quad get
         // the same centre and land in the same tile.
-        float x = Mathf.Min(Mathf.Min(p1.x, p2.x), p3.x);
+        float xMin = Mathf.Min(Mathf.Min(p1.x, p2.x), p3.x);
         float xMax = Mathf.Max(Mathf.Max(p1.x, p2.x), p3.x);
-        centerX = (x + xMax) / 2f;
-        float y = Mathf.Min(Mathf.Min(p1.y, p2.y), p3.y);
+        centerX = (xMin + xMax) / 2f;
+        float yMin = Mathf.Min(Mathf.Min(p1.y, p2.y), p3.y);
         float yMax = Mathf.Max(Mathf.Max(p1.y, p2.y), p3.y);
-        centerY = (y + yMax) / 2f;
+        centerY = (yMin + yMax) / 2f;
     }
 
     private void ReverseUV(Rect rect, List<UIVertex> vertices)
