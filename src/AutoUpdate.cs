@@ -86,7 +86,7 @@ public class AutoUpdate : MonoBehaviour
                 m_State = UpdateState.StartDownload;
                 return;
             }
-            if (code == 101)
+            if (code == HttpDownLoad.ErrorCode.E_HTTP_CONN_FAIL)
             {
                 SetTips("版本地址异常");
                 Debug.LogWarningFormat("下载地址异常: {0}", versionUrl);
@@ -189,7 +189,7 @@ public class AutoUpdate : MonoBehaviour
                 InstallAPK(apkSavePath);
                 return;
             }
-            if (code == 101)
+            if (code == HttpDownLoad.ErrorCode.E_HTTP_CONN_FAIL)
             {
                 SetTips("apk地址异常");
                 Debug.LogWarningFormat("下载地址异常: {0}", m_ApkUrl);

@@ -31,7 +31,7 @@ public class Delay : MonoBehaviour
         float time = Time.time + delay;
         var task = new DelayTask();
         task.action = action;
-        task.executeTime = Time.time + delay;
+        task.executeTime = time;
 
         bool inserted = false;
         for (int i = 0; i < m_DelayTasks.Count; i++)

@@ -64,7 +64,7 @@ public class GameObjectContainer:MonoBehaviour {
         }
         GameObject ret = obj as GameObject;
         // A wrong type is logged and null is returned, the same as a missing name.
-        if(obj as GameObject == null)
+        if(ret == null)
         {
             Debug.LogError(string.Format("Object({0}) is not GameObject, but {1}", name, obj.GetType()));
         }

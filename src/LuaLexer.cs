@@ -510,17 +510,17 @@ internal class LuaLexer
                 {
                     // Hex needs a "0x" or "0X" prefix; values outside the long range throw and are
                     // caught below.
-                    m_LastNumber = (double)long.Parse(numberString.Substring(2), System.Globalization.NumberStyles.HexNumber);
+                    m_LastNumber = long.Parse(numberString.Substring(2), System.Globalization.NumberStyles.HexNumber);
                 }
                 else
                 {
-                    m_LastNumber = (double)long.Parse(numberString);
+                    m_LastNumber = long.Parse(numberString);
                 }
             }
             else
             {
                 // Invariant culture keeps '.' as the decimal point under any system locale.
-                m_LastNumber = (double)double.Parse(numberString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                m_LastNumber = double.Parse(numberString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
         catch

@@ -78,7 +78,7 @@ public class LuaManager
             Debug.LogWarningFormat("Lua dir = {0}", LuaConst.assetsDir);
         }
             
-        LuaResLoader stLuaResLoader = new LuaResLoader();
+        new LuaResLoader();
     }
 
     /// <summary>

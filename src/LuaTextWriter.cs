@@ -137,7 +137,7 @@ internal class LuaTextWriter
         }
         else
         {
-            WriteUserObject((object)value);
+            WriteUserObject(value);
         }
     }
 

@@ -35,7 +35,7 @@ public class SocketClient
 	/// <summary>
 	/// The receive chunk matches NetBuffer.MAX_LENGTH.
 	/// </summary>
-	private const int MAX_READ = 1024 * 1024;
+	private const int MAX_READ = NetBuffer.MAX_LENGTH;
 	private BigEndianBitConverter bigEndianConverter = new BigEndianBitConverter();
 	private byte[] byteBuffer = new byte[SocketClient.MAX_READ];
 
